@@ -1,0 +1,19 @@
+using BraraNo.Shared.BL.Contracts;
+using BraraNo.Shared.DL.SQLite;
+using BraraNo.Shared.Managers.Api.Backend.Attributes;
+
+namespace BraraNo.Shared.BL
+{	
+	/// <summary>
+	/// Join row that links one start package to one of its dialogs by their IDs.
+	/// </summary>
+	public  class StartPackageDialogs: IBusinessEntity
+	{	
+		[PrimaryKey, AutoIncrement]		
+		public int ID { get; set; }
+				
+		public int StartPackageId { get; set; }
+
+		public int StartPackageDialogId { get; set; }
+	}
+}
