@@ -489,7 +489,7 @@ namespace BraraNo.Droid
                         // A shortcut URL takes precedence over the configured address.
                         if (!String.IsNullOrEmpty(_urlFromShortcut)) {
                             url = _urlFromShortcut;
-                        } else if (SmartHomeConfiguration.Local.IsDefined) {
+                        } else {
                             url = await SmartHomeConfiguration.DetermineUrlAsync(true);
                         }
 

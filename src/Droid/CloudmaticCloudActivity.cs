@@ -575,7 +575,7 @@ namespace BraraNo.Droid
         /// A null view is a no-op, and any error from the input manager is ignored, so hiding the
         /// keyboard never stops the save.
         /// </summary>
-        public void HideKeyboard(View pView)
+        public void HideKeyboard(Android.Views.View pView)
         {
             try
             {

@@ -169,7 +169,7 @@ namespace BraraNo.Droid
         /// Forwards results to both permission libraries, so requests made through either one
         /// complete.
         /// </summary>
-        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [PM.GeneratedEnum] PM.Permission[] grantResults)
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] PM.Permission[] grantResults)
         {
             Plugin.Permissions.PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
             Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);

@@ -20,6 +20,8 @@ namespace BraraNo.Servers
             using var cloud = new CloudServer(CloudPort, data);
             using var ccu = new CcuServer(CcuScriptPort, data);
             using var ccuRpc = new CcuRpcServer(data);
+            using var packages = new PackageServer(PackagePort, data);
+            using var camera = new CameraServer(CameraPort, data);
             Console.WriteLine($"Cloud/Push  http://127.0.0.1:{CloudPort}/");
             Console.WriteLine($"Startpakete http://127.0.0.1:{PackagePort}/");
             Console.WriteLine($"Zentrale    127.0.0.1:{CcuScriptPort} (Skripte), XML-RPC 2000 2001 2002 2003 2010 8701 9292");

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Net;
 using System.Linq;
 using System.Threading.Tasks;
-using XmlRpc;
+using BraraNo.XmlRpc;
 using BraraNo.Shared;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;

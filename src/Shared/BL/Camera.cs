@@ -30,7 +30,7 @@ namespace BraraNo.Shared.BL
         public bool IsEasyCam()
         {
             List<string> Models = new List<string>();
-            Models.Add(" FC2501PA");
+            Models.Add("FC2501PA");
 
             return !string.IsNullOrEmpty(ProductName) && Models.Contains(ProductName);
         }

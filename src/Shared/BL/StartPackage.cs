@@ -53,7 +53,7 @@ namespace BraraNo.Shared.BL
                 // character into '?'.
                 String request = "startcode=" + startCode;
                 byte[] postBytes = Encoding.ASCII.GetBytes(request);
-                String postUrl = "https://packages.example/PackagesAPI.php";
+                String postUrl = new Uri(new Uri(DAL.EssentialSettings.StartPackageServerUrl), "PackagesAPI.php").ToString();
 
                 HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(postUrl);
                 // The timeout is in milliseconds, so 10000 is 10 seconds.

@@ -84,6 +84,21 @@ namespace BraraNo.Shared.DAL
             }
         }
 
+        // Cloud/push server; the default is the vendor's server.
+        public static string EasyServerUrl
+        {
+            set { Preferences.Set($"{nameof(EasyServerUrl)}Key", value); }
+            get { return Preferences.Get($"{nameof(EasyServerUrl)}Key", "https://push.vendor.example/"); }
+        }
+
+        // Start-package server (StartPackage.cs posts to its PackagesAPI.php); the default is the
+        // server StartPackage.cs names.
+        public static string StartPackageServerUrl
+        {
+            set { Preferences.Set($"{nameof(StartPackageServerUrl)}Key", value); }
+            get { return Preferences.Get($"{nameof(StartPackageServerUrl)}Key", "https://packages.example/"); }
+        }
+
         public static bool HasAcceptedPrivacySettings
         {
             set { Preferences.Set($"{nameof(HasAcceptedPrivacySettings)}Key", value); }

@@ -1,0 +1,96 @@
+using System.Linq;
+using System.Threading.Tasks;
+using BraraNo.Shared.BL;
+using BraraNo.Shared.DL;
+
+namespace BraraNo.Shared.DAL
+{
+    /// <summary>
+    /// Stores the one Settings record. Get creates and stores it on first use, so it never returns
+    /// null. The record read last is kept: Get() hands out that same object, Get(false) reads it
+    /// again from the database.
+    /// </summary>
+    public class SettingsRepository
+    {
+        private static readonly object _lock = new object();
+        private static Settings _cached;
+        private static MarcelloDatabase _cachedFrom;
+
+        protected SettingsRepository()
+        {
+        }
+
+        public static Settings Get(bool useCache = true)
+        {
+            lock (_lock)
+            {
+                var db = MarcelloDatabase.Instance;
+                if (useCache && _cached != null && _cachedFrom == db)
+                {
+                    return _cached;
+                }
+
+                var settings = db.GetItems<Settings>().FirstOrDefault();
+                if (settings == null)
+                {
+                    settings = new Settings() { ID = System.Guid.NewGuid() };
+                    db.SaveItem(settings);
+                }
+
+                _cached = settings;
+                _cachedFrom = db;
+                return settings;
+            }
+        }
+
+        public static Task<Settings> GetAsync(bool useCache = true)
+        {
+            return Task.Run(() => Get(useCache));
+        }
+
+        public static void Save(Settings settings)
+        {
+            lock (_lock)
+            {
+                var db = MarcelloDatabase.Instance;
+                db.SaveItem(settings);
+                _cached = settings;
+                _cachedFrom = db;
+            }
+        }
+
+        public static Task SaveAsync(Settings settings)
+        {
+            return Task.Run(() => Save(settings));
+        }
+
+        /// <summary>
+        /// Moves the push account kept in the old Settings.PushData into EssentialSettings, once
+        /// (PushDataMigrated). Push data already kept in EssentialSettings is not overwritten.
+        /// </summary>
+        public static async Task MigratePushData()
+        {
+            var settings = await GetAsync(false);
+            if (settings.PushDataMigrated)
+            {
+                return;
+            }
+
+            if (settings.PushDataAvailable && !EssentialSettings.PushDataAvailable)
+            {
+                var pushData = settings.PushData;
+                EssentialSettings.CloudMaticId = pushData.CloudMaticId;
+                EssentialSettings.CloudMaticUsername = pushData.CloudMaticUsername;
+                EssentialSettings.CloudMaticPassword = pushData.CloudMaticPassword;
+                EssentialSettings.PushMessagesActivated = pushData.PushMessagesActivated;
+                EssentialSettings.GroupPushMessages = pushData.GroupPushMessages;
+                EssentialSettings.DeviceUniqueTag = pushData.DeviceUniqueTag;
+                EssentialSettings.IsRegisterDataAlreadySentToEasyServer = pushData.IsRegisterDataAlreadySentToEasyServer;
+            }
+
+            settings.PushData = null;
+            settings.PushDataMigrated = true;
+            await SaveAsync(settings);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+// Stand-in for the Android platform (Mono.Android): Android.Views.InputMethods.
+using System;
+
+namespace Android.Views.InputMethods
+{
+    public enum ImeAction
+    {
+        ImeNull = 0,
+        Unspecified = 0,
+        None = 1,
+        Go = 2,
+        Search = 3,
+        Send = 4,
+        Next = 5,
+        Done = 6,
+        Previous = 7,
+    }
+
+    [Flags]
+    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+
+    /// <summary>
+    /// The soft keyboard service (Context.InputMethodService). The stand-in has no keyboard;
+    /// it remembers whether code asked to hide it.
+    /// </summary>
+    public class InputMethodManager : Java.Lang.Object
+    {
+        /// <summary>Number of HideSoftInputFromWindow calls (stand-in record).</summary>
+        public int HideRequests { get; private set; }
+
+        /// <summary>False when the token is null (view not attached to a window), as on Android.</summary>
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
+        {
+            HideRequests++;
+            return windowToken != null;
+        }
+    }
+}

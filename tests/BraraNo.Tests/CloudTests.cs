@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using BraraNo.Droid;
+using BraraNo.Servers;
+using BraraNo.Shared.BL;
+using BraraNo.Shared.DAL;
+using BraraNo.Shared.DL;
+using BraraNo.Shared.Services;
+using Xunit;
+
+namespace BraraNo.Tests
+{
+    public class CloudTests : IDisposable
+    {
+        readonly CloudServer _server;
+        readonly string _url;
+
+        public CloudTests()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "BraraNo.CloudTests." + Guid.NewGuid().ToString("N"));
+            AndroidStub.Device.DataDir = dir;
+            MarcelloDatabase.DataFolder = dir;
+            MarcelloDatabase.Reset();
+
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _server = new CloudServer(port, Path.Combine(AppContext.BaseDirectory, "data"));
+            _url = $"http://127.0.0.1:{port}/";
+            EssentialSettings.EasyServerUrl = _url;
+        }
+
+        public void Dispose() => _server.Dispose();
+
+        [Fact]
+        public async Task Refused_logins_give_the_exceptions_the_screens_expect()
+        {
+            await EasyPushServerApi.CheckSmartHomeLoginDataAsync(1001, "anna", "sonne42");
+
+            var wrongPassword = await Assert.ThrowsAsync<EasyPushServerApi.GeneralErrorException>(() => EasyPushServerApi.CheckSmartHomeLoginDataAsync(1001, "anna", "falsch"));
+            Assert.Equal(-2, wrongPassword.StatusCode);
+            var unknownId = await Assert.ThrowsAsync<EasyPushServerApi.GeneralErrorException>(() => EasyPushServerApi.CheckSmartHomeLoginDataAsync(4711, "anna", "sonne42"));
+            Assert.Equal(-1, unknownId.StatusCode);
+
+            var push = await Assert.ThrowsAsync<EasyPushServerApi.LoginFailedException>(() => EasyPushServerApi.CheckLoginDataAsync(1002, "bernd", "falsch"));
+            Assert.Equal("Der Login ist fehlgeschlagen", push.Message);
+        }
+
+        [Fact]
+        public async Task Registered_device_fetches_the_posted_messages_once_and_unregisters()
+        {
+            Firebase.FirebaseApp.InitializeApp(Android.App.Application.Context);
+            EssentialSettings.CloudMaticId = 1001;
+            EssentialSettings.CloudMaticUsername = "anna";
+            EssentialSettings.CloudMaticPassword = "sonne42";
+            EssentialSettings.PushMessagesActivated = true;
+            EssentialSettings.DeviceUniqueTag = "";
+
+            Assert.True(await RegistrationHelper.RegisterPush(null));
+            var tag = EssentialSettings.DeviceUniqueTag;
+            Assert.StartsWith("GCM-", tag);
+            Assert.True(EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+
+            Assert.Equal(0, await PostAsync($"{{\"apiKey\":\"{tag}\",\"title\":\"Rauch\",\"message\":\"Rauch erkannt\"}}"));
+            Assert.Equal(0, await PostAsync("{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"\",\"message\":\"Hallo\"}"));
+
+            await PushMessage.GetAndStoreMissedPushMessagesFromServer();
+            await PushMessage.GetAndStoreMissedPushMessagesFromServer();
+            var stored = PushMessageRepository.GetAll().ToList();
+            Assert.Equal(new[] { "Hallo", "Rauch erkannt" }, stored.Select(x => x.Message));
+            Assert.Equal(new[] { "CloudMatic", "Rauch" }, stored.Select(x => x.EventTitle));
+
+            await RegistrationHelper.UnRegisterPush(null);
+            Assert.False(EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+            Assert.Equal(-1, await PostAsync($"{{\"apiKey\":\"{tag}\",\"title\":\"x\",\"message\":\"y\"}}"));
+        }
+
+        async Task<int> PostAsync(string json)
+        {
+            using var client = new HttpClient();
+            var response = await client.PostAsync(_url + "push/send", new StringContent(json, Encoding.UTF8, "application/json"));
+            return System.Text.Json.JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("status").GetInt32();
+        }
+    }
+}
