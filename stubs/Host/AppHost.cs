@@ -334,12 +334,14 @@ namespace BraraNo.Host
             return id;
         }
 
-        // The top dialog's content first, then the top activity's window.
+        // An open dialog is modal: only its content can be reached, else the top activity's window.
         static View View(string name)
         {
             int id = ResourceId(name);
-            var content = TopDialog()?.ContentView?.FindViewById(id);
-            return content ?? TopActivity().FindViewById(id) ?? throw new HostException($"no view '{name}' on this screen");
+            var dialog = TopDialog();
+            if (dialog != null)
+                return dialog.ContentView?.FindViewById(id) ?? throw new HostException($"no view '{name}' in the open dialog (answer it first)");
+            return TopActivity().FindViewById(id) ?? throw new HostException($"no view '{name}' on this screen");
         }
 
         static T Get<T>(string name) where T : View =>
@@ -369,6 +371,10 @@ namespace BraraNo.Host
             else
             {
                 text.AppendLine($"== {activity.GetType().Name}: {Quote(activity.Title)}" + ((activity.Window.Attributes.Flags & WindowManagerFlags.Fullscreen) != 0 ? " (fullscreen)" : ""));
+                // The plugins' idea of the foreground activity, when it is not the top one.
+                var current = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+                if (current != activity)
+                    text.AppendLine($"  (CrossCurrentActivity: {current?.GetType().Name ?? "-"})");
                 // A platform action bar's custom view (SpeakToUsActivity) shows above the content.
                 Describe(activity.ActionBar.CustomView, text, 1);
                 Describe(activity.Window.DecorView, text, 1);
@@ -437,7 +443,7 @@ namespace BraraNo.Host
                     line.Append($" url={Quote(web.Url)}");
                     break;
                 case TextView tv:
-                    if (!string.IsNullOrEmpty(tv.Text) || !(view is EditText)) line.Append($" {Quote(tv.Text)}");
+                    if (!string.IsNullOrEmpty(tv.Text) || !(view is EditText) || idName == null) line.Append($" {Quote(tv.Text)}");
                     if (view is EditText && !string.IsNullOrEmpty(tv.Hint)) line.Append($" hint={Quote(tv.Hint)}");
                     if (view is CompoundButton cb) line.Append(cb.Checked ? " [on]" : " [off]");
                     break;

@@ -80,7 +80,9 @@ namespace Acr.UserDialogs
 
         public void ShowLoading(string title = null) => OnUi(() =>
         {
-            if (loading != null && loading.IsShowing)
+            bool shown;
+            lock (AndroidStub.Device.Dialogs) shown = loading != null && loading.IsShowing && AndroidStub.Device.Dialogs.Contains(loading);
+            if (shown)
             {
                 loading.SetTitle(title ?? "");
                 return;

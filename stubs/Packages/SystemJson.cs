@@ -3,7 +3,6 @@
 // System.Text.Json; ToString() gives JSON text (a string value keeps its quotes).
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -11,7 +10,7 @@ using STJ = System.Text.Json;
 
 namespace System.Json
 {
-    public enum JsonType
+    internal enum JsonType
     {
         String,
         Number,
@@ -27,21 +26,13 @@ namespace System.Json
     /// </summary>
     public abstract class JsonValue : IEnumerable
     {
-        public abstract JsonType JsonType { get; }
-
-        public virtual int Count => throw new InvalidOperationException();
+        internal abstract JsonType JsonType { get; }
 
         public virtual JsonValue this[string key] => throw new InvalidOperationException();
-
-        public virtual JsonValue this[int index] => throw new InvalidOperationException();
-
-        public virtual bool ContainsKey(string key) => throw new InvalidOperationException();
 
         IEnumerator IEnumerable.GetEnumerator() => GetItems();
 
         internal virtual IEnumerator GetItems() => throw new InvalidOperationException();
-
-        public static JsonValue Load(Stream stream) => Load(new StreamReader(stream));
 
         public static JsonValue Load(TextReader textReader) => Parse(textReader.ReadToEnd());
 
@@ -101,15 +92,6 @@ namespace System.Json
                 throw new InvalidCastException($"A JSON {primitive.JsonType} is not a string.");
             return primitive.Text;
         }
-
-        public static explicit operator int(JsonValue value) =>
-            Convert.ToInt32(Primitive(value ?? throw new ArgumentNullException(nameof(value))).Text, CultureInfo.InvariantCulture);
-
-        public static explicit operator double(JsonValue value) =>
-            Convert.ToDouble(Primitive(value ?? throw new ArgumentNullException(nameof(value))).Text, CultureInfo.InvariantCulture);
-
-        public static explicit operator bool(JsonValue value) =>
-            Convert.ToBoolean(Primitive(value ?? throw new ArgumentNullException(nameof(value))).Text, CultureInfo.InvariantCulture);
     }
 
     public class JsonPrimitive : JsonValue
@@ -125,7 +107,7 @@ namespace System.Json
         /// <summary>The string itself, or the number/boolean as written in the JSON text.</summary>
         internal string Text { get; }
 
-        public override JsonType JsonType => type;
+        internal override JsonType JsonType => type;
 
         internal override void Write(StringBuilder text)
         {
@@ -174,13 +156,9 @@ namespace System.Json
             }
         }
 
-        public override JsonType JsonType => JsonType.Object;
-
-        public override int Count => keys.Count;
+        internal override JsonType JsonType => JsonType.Object;
 
         public override JsonValue this[string key] => values[key];
-
-        public override bool ContainsKey(string key) => values.ContainsKey(key);
 
         public IEnumerator<KeyValuePair<string, JsonValue>> GetEnumerator() =>
             keys.Select(k => new KeyValuePair<string, JsonValue>(k, values[k])).GetEnumerator();
@@ -208,11 +186,7 @@ namespace System.Json
 
         internal JsonArray(IEnumerable<JsonValue> items) { this.items = items.ToList(); }
 
-        public override JsonType JsonType => JsonType.Array;
-
-        public override int Count => items.Count;
-
-        public override JsonValue this[int index] => items[index];
+        internal override JsonType JsonType => JsonType.Array;
 
         public IEnumerator<JsonValue> GetEnumerator() => items.GetEnumerator();
 

@@ -1,7 +1,7 @@
 // Stand-in for the XML-RPC interfaces of the home's central unit (CCU): BidCos-Wired 2000,
 // BidCos-RF 2001, internal devices 2002, Homegear 2003, HmIP-RF 2010, CUxD 8701 and virtual
-// devices 9292 (path /groups), all on 127.0.0.1. Devices and values come from
-// data/ccu-devices.json. Calls answered: init (registers or, without interface id,
+// devices 9292 (path /groups), all on 127.0.0.1 (or another loopback address given).
+// Devices and values come from data/ccu-devices.json. Calls answered: init (registers or, without interface id,
 // de-registers a callback; on registering it calls the callback's listDevices and then
 // newDevices with the devices the callback does not know yet), getValue, setValue,
 // system.listMethods. An event goes to the callbacks registered on a port with
@@ -36,7 +36,9 @@ namespace BraraNo.Servers
         private readonly Dictionary<int, Interface> interfaces = Ports.ToDictionary(p => p, p => new Interface());
         private readonly HttpListener listener = new HttpListener();
 
-        public CcuRpcServer(string dataDir)
+        /// <param name="host">loopback address to listen on; tests use another one than a running
+        /// stand-in program.</param>
+        public CcuRpcServer(string dataDir, string host = "127.0.0.1")
         {
             var file = Path.Combine(dataDir, "ccu-devices.json");
             if (File.Exists(file))
@@ -51,7 +53,7 @@ namespace BraraNo.Servers
                 }
             }
             foreach (var port in Ports)
-                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Prefixes.Add($"http://{host}:{port}/");
             listener.Start();
             Task.Run(Listen);
         }

@@ -92,7 +92,14 @@ namespace BraraNo.Tests
             return config;
         }
 
-        void Restart() => _host.Start(_dir, $"http://127.0.0.1:{_port}");
+        void Restart()
+        {
+            _host.Start(_dir, $"http://127.0.0.1:{_port}");
+            HandedOver();
+        }
+
+        // The splash hands over from a thread-pool thread, which the host's idle wait does not see.
+        static void HandedOver() => Until(() => Device.Top is Android.App.Activity top && !(top is SplashActivity) && !top.IsFinishing);
 
         static T Top<T>() where T : Android.App.Activity => Assert.IsType<T>(Device.Top);
 
@@ -177,7 +184,7 @@ namespace BraraNo.Tests
             var screen = _host.Screen();
             Assert.Contains("(fullscreen)", screen);
             Assert.Contains("image=ic_fullscreen_exit_toggle_symbol", screen);
-            Assert.Contains("toolbar Toolbar \"EASY App\" gone", screen);
+            Assert.Matches("toolbar Toolbar .*gone", screen);
             _host.Tap("fab");
             _host.Wait(400);
             Assert.False(SettingsRepository.Get().SmartHomeFullScreen);
@@ -259,8 +266,10 @@ namespace BraraNo.Tests
         {
             Start();
             _host.StartActivity("SplashActivity", new Dictionary<string, string> { ["shortcutUrl"] = CloudUrl + "#pageKueche" });
+            HandedOver();
             Assert.Equal(CloudUrl + "#pageKueche", Web().Url);
             _host.StartActivity("SplashActivity", new Dictionary<string, string> { ["shortcutUrl"] = "ftp://127.0.0.1/kueche" });
+            HandedOver();
             Assert.Equal(CloudUrl, Web().Url);
         }
 

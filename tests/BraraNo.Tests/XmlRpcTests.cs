@@ -34,9 +34,10 @@ namespace BraraNo.Tests
             MarcelloDatabase.DataFolder = _dir;
             MarcelloDatabase.Reset();
             var settings = SettingsRepository.Get(false);
-            settings.Ccu = new CCU { ID = Guid.NewGuid(), IP = "127.0.0.1", ModelDescription = "HomeMatic Central TEST0001" };
+            settings.Ccu = new CCU { ID = Guid.NewGuid(), IP = "127.0.0.2", ModelDescription = "HomeMatic Central TEST0001" };
             SettingsRepository.Save(settings);
-            _ccu = new CcuRpcServer(Path.Combine(AppContext.BaseDirectory, "data"));
+            // The unit on 127.0.0.2, so a running stand-in program does not get in the way.
+            _ccu = new CcuRpcServer(Path.Combine(AppContext.BaseDirectory, "data"), "127.0.0.2");
         }
 
         public void Dispose()
@@ -99,8 +100,8 @@ namespace BraraNo.Tests
                 Service.Start();
                 Service.LastXmlRpcResponseDate = DateTime.MinValue;
 
-                Assert.Equal("OK 1\n", Http.GetStringAsync("http://127.0.0.1:2001/event?address=LEQ0123456:4&key=TRANSPORT_STATE&value=PLAY").Result);
-                Http.GetStringAsync("http://127.0.0.1:2001/event?address=LEQ0123456:4&key=SET_TEMPERATURE&value=22.5").Wait();
+                Assert.Equal("OK 1\n", Http.GetStringAsync("http://127.0.0.2:2001/event?address=LEQ0123456:4&key=TRANSPORT_STATE&value=PLAY").Result);
+                Http.GetStringAsync("http://127.0.0.2:2001/event?address=LEQ0123456:4&key=SET_TEMPERATURE&value=22.5").Wait();
 
                 Assert.True(saved.Wait(5000));
                 Assert.Equal(new[] { "EASY_APP__BidCos_RF TRANSPORT_STATE=PLAY", "EASY_APP__BidCos_RF SET_TEMPERATURE=22.5" }, notified);

@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Widget;
+using AndroidStub;
+using BraraNo.Droid;
+using BraraNo.Host;
+using BraraNo.Shared.DL;
+using Plugin.CurrentActivity;
+using Xunit;
+
+namespace BraraNo.Tests
+{
+    /// <summary>The application class, the contact page and the app's dialogs (issue 10), through the host.</summary>
+    public class DialogsTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.Dialogs." + Guid.NewGuid().ToString("N"));
+        readonly AppHost _host = new AppHost();
+
+        public DialogsTests()
+        {
+            Device.DataDir = _dir;
+            MarcelloDatabase.DataFolder = _dir;
+            MarcelloDatabase.Reset();
+            // No server is needed; the unused addresses point at a closed loopback port.
+            _host.Start(_dir, "http://127.0.0.1:9", "http://127.0.0.1:9");
+            Until(() => Device.Top is ChooseUsageActivity);
+        }
+
+        public void Dispose() => Device.Reset();
+
+        static void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+                Thread.Sleep(50);
+            AppHost.Idle();
+            Assert.True(condition());
+        }
+
+        static Android.App.Dialog Shown() => Device.Dialogs.LastOrDefault(d => d.IsShowing);
+
+        static EditText DialogField() => (EditText)((LinearLayout)Shown().ContentView).GetChildAt(((LinearLayout)Shown().ContentView).ChildCount - 1);
+
+        [Fact]
+        public void Application_keeps_CrossCurrentActivity_on_the_top_activity_until_terminated()
+        {
+            Assert.Same(Device.Top, CrossCurrentActivity.Current.Activity);
+            _host.Tap("btnUseSmartHome");
+            Until(() => Shown() != null);
+            Assert.IsType<SmartHomeConfigurationsActivity>(CrossCurrentActivity.Current.Activity);
+            _host.Answer("Abbrechen");
+            _host.Back();
+            Assert.IsType<ChooseUsageActivity>(CrossCurrentActivity.Current.Activity);
+
+            Device.Run(() => _host.Application.OnTerminate());
+            _host.StartActivity("SpeakToUsActivity");
+            Assert.IsType<ChooseUsageActivity>(CrossCurrentActivity.Current.Activity);
+        }
+
+        [Fact]
+        public void Contact_page_shows_its_bar_and_fonts_opens_the_web_site_and_closes()
+        {
+            _host.StartActivity("SpeakToUsActivity");
+            var screen = _host.Screen();
+            Assert.Contains("EasyActionBarTitle TextView", screen);
+            var page = Assert.IsType<SpeakToUsActivity>(Device.Top);
+            Assert.Equal(Android.App.ActionBarDisplayOptions.ShowCustom, page.ActionBar.DisplayOptions);
+            Assert.Equal("Oswald-Bold.ttf", page.FindViewById<TextView>(BraraNo.Droid.Resource.Id.lblInfoHead).Typeface.FamilyName);
+            Assert.Equal("Oswald-Regular.ttf", page.FindViewById<TextView>(BraraNo.Droid.Resource.Id.lblCopyright).Typeface.FamilyName);
+
+            _host.Tap("imgEasyIcon");
+            var intent = Assert.Single(Device.ExternalIntents);
+            Assert.Equal((Android.Content.Intent.ActionView, "http://www.vendor.example/"), (intent.Action, intent.Data.ToString()));
+            _host.Tap("btnBack");
+            Assert.IsType<ChooseUsageActivity>(Device.Top);
+
+            _host.StartActivity("SpeakToUsActivity");
+            _host.Menu("home");
+            Assert.IsType<ChooseUsageActivity>(Device.Top);
+        }
+
+        [Fact]
+        public void Confirm_dialog_gives_true_for_OK_and_false_for_cancel()
+        {
+            var ok = ConfirmDialog.Current.ShowAsync("Wirklich fortfahren?");
+            Until(() => Shown()?.MessageText == "Wirklich fortfahren?");
+            Assert.Same(Device.Top, Shown().Context);
+            _host.Answer("Ok");
+            Assert.True(ok.Wait(5000) && ok.Result);
+
+            var cancel = ConfirmDialog.Current.ShowAsync("Löschen?", "Ja", "Nein");
+            Until(() => Shown() != null);
+            _host.Answer("Nein");
+            Assert.True(cancel.Wait(5000) && !cancel.Result);
+
+            ConfirmDialog.Current.ShowAsync("Nur bestätigen", "Ok", " ");
+            Until(() => Shown() != null);
+            Assert.Equal(new[] { "Ok" }, Shown().ButtonTexts.Select(b => b.Text));
+        }
+
+        [Fact]
+        public void Password_dialog_needs_four_characters_and_cancel_gives_an_empty_string()
+        {
+            var entered = EnterPasswordView.Current.ShowAsync("Passwort der Zentrale");
+            Until(() => Shown() != null);
+            Assert.Contains("- TextView \"Passwort der Zentrale\"", _host.Screen());
+            _host.Type("-", "abc");
+            _host.Answer("OK");
+            Assert.Equal("Bitte ein gültiges Passwort eingeben", Device.Toasts.Last());
+            Assert.NotNull(Shown());
+            _host.Type("-", "abcd");
+            _host.Answer("OK");
+            Assert.True(entered.Wait(5000));
+            Assert.Equal("abcd", entered.Result);
+            Assert.Null(Shown());
+
+            var cancelled = EnterPasswordView.Current.ShowAsync();
+            Until(() => Shown() != null);
+            _host.Answer("Abbrechen");
+            Assert.True(cancelled.Wait(5000));
+            Assert.Equal("", cancelled.Result);
+            Assert.Null(Shown());
+        }
+
+        [Fact]
+        public void Name_dialog_prefills_and_accepts_the_trimmed_name()
+        {
+            string accepted = null;
+            Device.Run(() =>
+            {
+                var dialog = EnterStringDialog.NewInstance("Wohnzimmer", "Vergeben Sie einen Namen");
+                dialog.OnAcceptValue += value => accepted = value;
+                dialog.Show(Device.Top.FragmentManager, "EnterStringDialog");
+            });
+            AppHost.Idle();
+            Assert.Contains("- TextView \"Vergeben Sie einen Namen\"", _host.Screen());
+            Assert.Equal("Wohnzimmer", DialogField().Text);
+            _host.Type("-", "  Küche ");
+            _host.Answer("OK");
+            Assert.Equal("Küche", accepted);
+            Assert.Null(Shown());
+
+            Device.Run(() => EnterStringDialog.NewInstance("Flur", "Name").Show(Device.Top.FragmentManager, "EnterStringDialog"));
+            AppHost.Idle();
+            _host.Answer("Abbrechen");
+            Assert.Null(Shown());
+        }
+
+        [Fact]
+        public void Message_box_leaves_out_empty_buttons_raises_their_events_and_Show_replaces_texts()
+        {
+            string clicked = null;
+            Device.Run(() =>
+            {
+                var box = new CustomLibrary.MessageBox(Device.Top, "Hinweis", "Die Verbindung ist getrennt.", "OK", "", "Später");
+                box.OnOkClicked += () => clicked = "ok";
+                box.OnCancelClicked += () => clicked = "cancel";
+                box.Show("Achtung");
+            });
+            AppHost.Idle();
+            Assert.Contains("-- dialog \"Achtung\": \"Die Verbindung ist getrennt.\"\n   buttons: [OK] [Später]", _host.Screen().Replace("\r", ""));
+            _host.Answer("Später");
+            Assert.Equal("cancel", clicked);
+            Assert.Null(Shown());
+        }
+
+        [Fact]
+        public void Menu_fonts_put_the_EASY_font_on_every_item_and_sub_item()
+        {
+            _host.Tap("btnUseSmartHome");
+            Until(() => Device.Top.OptionsMenu != null);
+            var menu = new AndroidStub.Menu();
+            menu.Add(1, "Ansicht").SubMenuItems = new AndroidStub.Menu();
+            menu.Items[0].SubMenuItems.Add(2, "Liste");
+            Device.Run(() => CustomTypefaceSpan.ApplyFontToMenu(menu));
+
+            foreach (var item in new[] { (AndroidStub.MenuItem)Device.Top.OptionsMenu.GetItem(0), menu.Items[0], menu.Items[0].SubMenuItems.Items[0] })
+            {
+                var title = Assert.IsType<Android.Text.SpannableString>(item.TitleFormatted);
+                var span = Assert.IsType<CustomTypefaceSpan>(Assert.Single(title.Spans).What);
+                var paint = new Android.Text.TextPaint();
+                span.UpdateDrawState(paint);
+                Assert.Equal("EASY-Regular.ttf", paint.Typeface.FamilyName);
+                Assert.Equal((0, item.Title.Length), (Assert.Single(title.Spans).Start, Assert.Single(title.Spans).End));
+            }
+        }
+    }
+}

@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using AndroidStub;
+using BraraNo.Droid;
+using BraraNo.Host;
+using BraraNo.Servers;
+using BraraNo.Shared.BL;
+using BraraNo.Shared.DAL;
+using BraraNo.Shared.DL;
+using Xunit;
+
+namespace BraraNo.Tests
+{
+    /// <summary>The push screens (issue 5), driven through the host as a user does, against the cloud stand-in.</summary>
+    public class PushScreensTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.PushScreens." + Guid.NewGuid().ToString("N"));
+        readonly CloudServer _cloud;
+        readonly string _url;
+        readonly AppHost _host = new AppHost();
+
+        public PushScreensTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _cloud = new CloudServer(port, Path.Combine(AppContext.BaseDirectory, "data"));
+            _url = $"http://127.0.0.1:{port}/";
+        }
+
+        public void Dispose()
+        {
+            Device.Reset();
+            _cloud.Dispose();
+        }
+
+        /// <summary>The data an earlier run left (settings with TypeOfUse 4, optionally the push account), then the app started.</summary>
+        void Start(EasyPushData oldPushData = null, bool storedAccount = false)
+        {
+            Device.DataDir = _dir;
+            MarcelloDatabase.DataFolder = _dir;
+            MarcelloDatabase.Reset();
+            SettingsRepository.Save(new Settings { ID = Guid.NewGuid(), TypeOfUse = 4, PushData = oldPushData });
+            if (storedAccount)
+            {
+                EssentialSettings.CloudMaticId = 1001;
+                EssentialSettings.CloudMaticUsername = "anna";
+                EssentialSettings.CloudMaticPassword = "sonne42";
+            }
+            _host.Start(_dir, _url);
+        }
+
+        void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                _host.Wait(100);
+            Assert.True(done(), _host.Screen());
+        }
+
+        static bool Shows<T>() => Device.Run(() => Device.Top) is T;
+
+        static bool Toasted(string text)
+        {
+            lock (Device.Toasts) return Device.Toasts.Contains(text);
+        }
+
+        async Task<int> SendAsync(string json)
+        {
+            using var client = new HttpClient();
+            var response = await client.PostAsync(_url + "push/send", new StringContent(json, Encoding.UTF8, "application/json"));
+            return System.Text.Json.JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("status").GetInt32();
+        }
+
+        Task<int> SendToTagAsync(string tag) => SendAsync($"{{\"apiKey\":\"{tag}\",\"title\":\"T\",\"message\":\"M\"}}");
+
+        [Fact]
+        public async Task Push_login_with_good_data_registers_and_opens_the_messages_in_edit_mode_only_closes()
+        {
+            Start();
+            WaitFor(Shows<PushLoginActivity>);
+            _host.Do("type FieldEASYAccountID 1001");
+            _host.Do("type FieldEASYAccountUsername anna");
+            _host.Do("type FieldEASYAccountPassword sonne42");
+            _host.Do("check checkBoxPrivacy on");
+            _host.Do("tap buttonSaveChanges");
+
+            WaitFor(Shows<PushMessagesActivity>);
+            Assert.True(Toasted("Erfolgreich am Push-Server registriert."));
+            Assert.Contains("Keine Push-Nachrichten vorhanden", _host.Screen());
+            var tag = EssentialSettings.DeviceUniqueTag;
+            Assert.Equal(0, await SendToTagAsync(tag));
+
+            var messages = Device.Top;
+            var stack = Device.Activities.Count;
+            Assert.Contains("\"API-KEY: " + tag + "\"", _host.Do("menu action_settings"));
+            Assert.True(Shows<PushLoginActivity>());
+            _host.Do("tap buttonSaveChanges");
+            WaitFor(() => Device.Run(() => Device.Top) == messages);
+            Assert.Equal(stack, Device.Activities.Count);
+        }
+
+        [Fact]
+        public async Task Messages_are_listed_newest_first_after_a_resume_and_fetch_errors_are_shown()
+        {
+            Start(storedAccount: true);
+            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+            Assert.Equal(0, await SendAsync("{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Rauch\",\"message\":\"Rauch erkannt\"}"));
+            Assert.Equal(0, await SendAsync("{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Fenster\",\"message\":\"Fenster offen\"}"));
+
+            _host.Do("menu action_settings");
+            Assert.True(Device.Run(() => Device.Top).Intent.GetBooleanExtra(PushLoginActivity.EDIT_MODE, false));
+            _host.Do("back");
+            WaitFor(() => _host.Screen().Contains("rows=2"));
+            var screen = _host.Screen();
+            Assert.True(screen.IndexOf("\"Fenster offen\"") < screen.IndexOf("\"Rauch erkannt\""), screen);
+            foreach (var m in PushMessageRepository.GetAll())
+                Assert.Contains(string.Format("\"Am {0:d} um {1:T} Uhr\"", m.ServerDateReceived, m.ServerDateReceived), screen);
+
+            _cloud.Dispose();
+            _host.Do("menu action_settings");
+            _host.Do("back");
+            WaitFor(() => _host.Screen().Contains("\"Fehler beim Abrufen der Nachrichten: "));
+        }
+
+        [Fact]
+        public async Task Push_off_and_save_unregisters_at_the_server()
+        {
+            Start(storedAccount: true);
+            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+            var tag = EssentialSettings.DeviceUniqueTag;
+            _host.Do("menu action_settings");
+            Assert.Contains("labelPushAccountCode TextView \"-\"", _host.Do("check switchPushMessage off"));
+            Assert.False(EssentialSettings.PushMessagesActivated);
+            _host.Do("check checkBoxPrivacy on");
+            _host.Do("tap buttonSaveChanges");
+
+            WaitFor(() => Toasted("Erfolgreich vom Push-Server abgemeldet."));
+            Assert.Equal(-1, await SendToTagAsync(tag));
+        }
+
+        [Fact]
+        public void Empty_fields_and_a_wrong_password_show_their_errors_on_the_fields()
+        {
+            Start();
+            WaitFor(Shows<PushLoginActivity>);
+            var screen = _host.Do("tap buttonSaveChanges");
+            Assert.Contains("error=\"Die CloudMatic ID darf nicht leer sein\"", screen);
+            Assert.Contains("error=\"Der CloudMatic Benutzername darf nicht leer sein\"", screen);
+            Assert.Contains("error=\"Das CloudMatic Passwort darf nicht leer sein\"", screen);
+            Assert.Contains("labelError TextView \"Bitte die Datenschutzerklärung akzeptieren\"", screen);
+
+            _host.Do("type FieldEASYAccountID 1002");
+            _host.Do("type FieldEASYAccountUsername bernd");
+            Assert.DoesNotContain("error=", _host.Do("type FieldEASYAccountPassword falsch"));
+            _host.Do("check checkBoxPrivacy on");
+            _host.Do("tap buttonSaveChanges");
+
+            WaitFor(() => _host.Screen().Split("error=\"Der Login ist fehlgeschlagen\"").Length == 4);
+            Assert.True(Shows<PushLoginActivity>());
+            Assert.False(EssentialSettings.HasAcceptedPrivacySettings);
+        }
+
+        [Fact]
+        public async Task Start_moves_old_push_data_registers_and_opens_the_messages_above_the_usage_choice()
+        {
+            Start(new EasyPushData { CloudMaticId = 1002, CloudMaticUsername = "bernd", CloudMaticPassword = "regen17", PushMessagesActivated = true, GroupPushMessages = true, DeviceUniqueTag = "GCM-OLD-TAG-1" });
+
+            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+            Assert.IsType<ChooseUsageActivity>(Device.Activities[Device.Activities.Count - 2]);
+            Assert.Equal(1002, EssentialSettings.CloudMaticId);
+            Assert.Equal("bernd", EssentialSettings.CloudMaticUsername);
+            Assert.True(EssentialSettings.GroupPushMessages);
+            var settings = SettingsRepository.Get(false);
+            Assert.True(settings.PushDataMigrated);
+            Assert.Null(settings.PushData);
+            Assert.Equal(0, await SendToTagAsync("GCM-OLD-TAG-1"));
+        }
+    }
+}
