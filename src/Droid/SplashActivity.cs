@@ -72,7 +72,7 @@ namespace BraraNo.Droid
                 {
                     // nix zu machen
                 }
-            }).ContinueWith((t) =>
+            }).Unwrap().ContinueWith((t) =>
             {
                 System.Threading.ThreadPool.QueueUserWorkItem((o) => LoadActivity());
 

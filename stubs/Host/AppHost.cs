@@ -57,6 +57,15 @@ namespace BraraNo.Host
 
             var launcher = App.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Device.Start(launcher);
+            WaitPastLauncher(launcher);
+        }
+
+        // The launcher (splash screen) prepares the data in the background, then opens the next
+        // screen; the user waits for that, as on a device.
+        static void WaitPastLauncher(Type launcher)
+        {
+            for (int i = 0; launcher != null && i < 300 && Device.Run(() => Device.Top)?.GetType() == launcher; i++)
+                Thread.Sleep(50);
             Idle();
         }
 
@@ -153,7 +162,7 @@ namespace BraraNo.Host
                     intent.PutExtra(extra.Key, extra.Value);
             }
             Device.Start(type, intent);
-            Idle();
+            WaitPastLauncher(type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true ? type : null);
         }
 
         /// <summary>Loads a URL into the web view of the top activity, as the app would.</summary>

@@ -341,14 +341,12 @@ namespace Android.Widget
 
         private void LayoutRows()
         {
-            var scrap = new List<View>();
-            for (int i = 0; i < ChildCount; i++) scrap.Add(GetChildAt(i));
+            // As Android's setAdapter clears the recycled rows, a new adapter gets no convertView.
             RemoveAllViews();
             if (_adapter == null) return;
             for (int position = 0; position < _adapter.Count; position++)
             {
-                var convert = position < scrap.Count ? scrap[position] : null;
-                var row = _adapter.GetView(position, convert, this)
+                var row = _adapter.GetView(position, null, this)
                     ?? throw new InvalidOperationException("Adapter.GetView returned null");
                 if (row.Parent != null) ((ViewGroup)row.Parent).RemoveView(row);
                 AddView(row);
