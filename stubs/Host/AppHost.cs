@@ -23,7 +23,8 @@ namespace BraraNo.Host
     {
         static readonly Assembly App = typeof(BraraNo.Droid.Resource).Assembly;
 
-        int toastsSeen, intentsSeen, errorsSeen;
+        int toastsSeen, intentsSeen, errorsSeen, scriptsSeen;
+        WebView scriptsOf;
 
         public Application Application { get; private set; }
 
@@ -387,6 +388,13 @@ namespace BraraNo.Host
                 // A platform action bar's custom view (SpeakToUsActivity) shows above the content.
                 Describe(activity.ActionBar.CustomView, text, 1);
                 Describe(activity.Window.DecorView, text, 1);
+                // Scripts the app ran in its web view since the last screen.
+                var web = Descendants(activity.Window.DecorView).OfType<WebView>().FirstOrDefault();
+                if (web != scriptsOf)
+                    (scriptsOf, scriptsSeen) = (web, 0);
+                foreach (var script in web?.EvaluatedJavascript.Skip(scriptsSeen) ?? Enumerable.Empty<string>())
+                    text.AppendLine("  script: " + script.Trim());
+                scriptsSeen = web?.EvaluatedJavascript.Count ?? 0;
                 if (activity.OptionsMenu is AndroidStub.Menu menu && menu.Items.Any(i => i.IsVisible))
                     text.AppendLine("  menu:" + string.Concat(menu.Items.Where(i => i.IsVisible).Select(i => $" [{Device.ResourceName(i.ItemId)} {Quote(i.Title)}]")));
             }

@@ -202,8 +202,10 @@ namespace BraraNo.Tests
             Assert.Contains("[Verknüpfungen entfernen disabled]", _host.Screen());
 
             var loads = Web().LoadedUrls.Count;
+            var logo = Device.Run(() => Device.Top.FindViewById(BraraNo.Droid.Resource.Id.main_logo));
             for (int i = 0; i < 20; i++)
-                _host.Tap("main_logo");
+                Device.Run(() => logo.PerformClick());
+            AppHost.Idle();
             Assert.True(SettingsRepository.Get().Developer);
             Assert.Equal("Sie sind nun Entwickler", Device.Toasts.Last());
             Assert.Equal(CloudUrl, Web().LoadedUrls.Last());
@@ -217,6 +219,7 @@ namespace BraraNo.Tests
             _host.Back();
             _host.Drawer("nav_configurations");
             Top<SmartHomeConfigurationsActivity>();
+            Until(() => Device.Run(() => Device.Dialogs.Count == 0)); // loaded (the loading dialog would take the Back)
             _host.Back();
             _host.Drawer("nav_settings");
             Assert.True(Top<CloudmaticCloudActivity>().Intent.GetBooleanExtra("openedForSettings", false));
