@@ -8,15 +8,13 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 
 namespace BraraNo.Servers
 {
     public sealed class CameraServer : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly Listener _listener;
         private readonly object _lock = new object();
         private readonly Dictionary<string, string> _systemInfo;
         private readonly Dictionary<string, string> _network;
@@ -30,44 +28,25 @@ namespace BraraNo.Servers
             _password = root.GetProperty("password").GetString();
             _systemInfo = root.GetProperty("systeminfo").EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString());
             _network = root.GetProperty("network").EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString());
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Start();
-            Task.Run(Serve);
+            _listener = new Listener("Kamera", Handle, "127.0.0.1", port);
         }
 
-        public void Dispose() => _listener.Close();
+        public void Dispose() => _listener.Dispose();
 
-        private async Task Serve()
+        private void Handle(HttpListenerRequest request, HttpListenerResponse response)
         {
-            while (_listener.IsListening)
+            string answer;
+            lock (_lock)
             {
-                HttpListenerContext context;
-                try { context = await _listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                try
-                {
-                    string answer;
-                    lock (_lock)
-                    {
-                        answer = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString);
-                    }
-                    if (answer == null)
-                    {
-                        context.Response.StatusCode = 404;
-                    }
-                    else
-                    {
-                        var bytes = Encoding.UTF8.GetBytes(answer);
-                        context.Response.ContentType = "text/plain; charset=utf-8";
-                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine("Kamera: " + ex.Message);
-                    context.Response.StatusCode = 500;
-                }
-                context.Response.Close();
+                answer = Answer(request.Url.AbsolutePath, request.QueryString);
+            }
+            if (answer == null)
+            {
+                response.StatusCode = 404;
+            }
+            else
+            {
+                Listener.Reply(response, "text/plain; charset=utf-8", answer);
             }
         }
 

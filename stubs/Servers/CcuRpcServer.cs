@@ -16,7 +16,6 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 
 namespace BraraNo.Servers
@@ -34,7 +33,7 @@ namespace BraraNo.Servers
 
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly Dictionary<int, Interface> interfaces = Ports.ToDictionary(p => p, p => new Interface());
-        private readonly HttpListener listener = new HttpListener();
+        private readonly Listener listener;
 
         /// <param name="host">loopback address to listen on; tests use another one than a running
         /// stand-in program.</param>
@@ -52,10 +51,7 @@ namespace BraraNo.Servers
                         iface.Values[channel.Name] = channel.Value.EnumerateObject().ToDictionary(v => v.Name, v => FromJson(v.Value));
                 }
             }
-            foreach (var port in Ports)
-                listener.Prefixes.Add($"http://{host}:{port}/");
-            listener.Start();
-            Task.Run(Listen);
+            listener = new Listener("CCU XML-RPC", Handle, host, Ports);
         }
 
         /// <summary>The interface ids registered on all ports.</summary>
@@ -65,38 +61,28 @@ namespace BraraNo.Servers
                 return interfaces.Values.SelectMany(i => i.Callbacks.Keys).ToArray();
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose() => listener.Dispose();
 
-        private async Task Listen()
+        private void Handle(HttpListenerRequest request, HttpListenerResponse response)
         {
-            while (listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await listener.GetContextAsync(); } catch (Exception) { return; }
-                _ = Task.Run(() => Handle(ctx));
-            }
-        }
-
-        private void Handle(HttpListenerContext ctx)
-        {
-            var port = ctx.Request.Url.Port;
+            var port = request.Url.Port;
             var iface = interfaces[port];
             string answer;
             try
             {
-                if (port == 9292 && !ctx.Request.Url.AbsolutePath.StartsWith("/groups"))
+                if (port == 9292 && !request.Url.AbsolutePath.StartsWith("/groups"))
                 {
-                    ctx.Response.StatusCode = 404;
+                    response.StatusCode = 404;
                     answer = "";
                 }
-                else if (ctx.Request.HttpMethod == "GET" && ctx.Request.Url.AbsolutePath == "/event")
+                else if (request.HttpMethod == "GET" && request.Url.AbsolutePath == "/event")
                 {
-                    var q = ctx.Request.QueryString;
+                    var q = request.QueryString;
                     answer = "OK " + SendEvent(iface, q["address"], q["key"], Parse(q["value"])) + "\n";
                 }
                 else
                 {
-                    var root = XDocument.Load(ctx.Request.InputStream).Root;
+                    var root = XDocument.Load(request.InputStream).Root;
                     var args = root.Element("params")?.Elements("param").Select(p => Read(p.Element("value"))).ToArray() ?? new object[0];
                     answer = Response(Call(iface, (string)root.Element("methodName"), args));
                 }
@@ -105,10 +91,7 @@ namespace BraraNo.Servers
             {
                 answer = Fault(-1, ex.Message);
             }
-            var bytes = Encoding.UTF8.GetBytes(answer);
-            ctx.Response.ContentType = "text/xml";
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
+            Listener.Reply(response, "text/xml", answer);
         }
 
         private object Call(Interface iface, string method, object[] args)

@@ -15,7 +15,6 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 
 namespace BraraNo.Servers
 {
@@ -34,19 +33,17 @@ namespace BraraNo.Servers
             public Dictionary<string, Obj> Datapoints = new Dictionary<string, Obj>();
         }
 
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly Listener _listener;
         private readonly Dictionary<int, Obj> _objects = new Dictionary<int, Obj>();
         private readonly object _lock = new object();
 
         public CcuServer(int port, string dataDir)
         {
             Load(Path.Combine(dataDir, "ccu.json"));
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Start();
-            Task.Run(Serve);
+            _listener = new Listener("CCU", Handle, "127.0.0.1", port);
         }
 
-        public void Dispose() => _listener.Close();
+        public void Dispose() => _listener.Dispose();
 
         private void Load(string file)
         {
@@ -91,42 +88,24 @@ namespace BraraNo.Servers
 
         private Obj Add(Obj obj) => _objects[obj.Id] = obj;
 
-        private async Task Serve()
+        private void Handle(HttpListenerRequest request, HttpListenerResponse response)
         {
-            while (_listener.IsListening)
+            if (request.HttpMethod != "POST" || request.Url.AbsolutePath != "/rega.exe")
             {
-                HttpListenerContext context;
-                try { context = await _listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                try
-                {
-                    if (context.Request.HttpMethod != "POST" || context.Request.Url.AbsolutePath != "/rega.exe")
-                    {
-                        context.Response.StatusCode = 404;
-                        context.Response.Close();
-                        continue;
-                    }
-                    string script;
-                    using (var reader = new StreamReader(context.Request.InputStream, Encoding.Latin1))
-                    {
-                        script = reader.ReadToEnd();
-                    }
-                    string answer;
-                    lock (_lock)
-                    {
-                        answer = new Run(this).Execute(script, context.Request.UserAgent ?? "");
-                    }
-                    var bytes = Encoding.Latin1.GetBytes(answer);
-                    context.Response.ContentType = "text/xml; charset=iso-8859-1";
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine("CCU: " + ex.Message);
-                    context.Response.Abort();
-                }
+                response.StatusCode = 404;
+                return;
             }
+            string script;
+            using (var reader = new StreamReader(request.InputStream, Encoding.Latin1))
+            {
+                script = reader.ReadToEnd();
+            }
+            string answer;
+            lock (_lock)
+            {
+                answer = new Run(this).Execute(script, request.UserAgent ?? "");
+            }
+            Listener.Reply(response, "text/xml; charset=iso-8859-1", Encoding.Latin1.GetBytes(answer));
         }
 
         // One script run. String literals are cut out first (§n§ in the code), so names with

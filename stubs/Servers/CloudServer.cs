@@ -22,7 +22,6 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading.Tasks;
 
 namespace BraraNo.Servers
 {
@@ -52,7 +51,7 @@ namespace BraraNo.Servers
             public List<Message> Waiting = new List<Message>();
         }
 
-        readonly HttpListener _listener = new HttpListener();
+        readonly Listener _listener;
         readonly List<Account> _accounts = new List<Account>();
         readonly List<string> _hashes = new List<string>();
         readonly Dictionary<string, Registration> _registrations = new Dictionary<string, Registration>();
@@ -75,39 +74,26 @@ namespace BraraNo.Servers
             if (File.Exists(hashFile))
                 _hashes.AddRange(JsonNode.Parse(File.ReadAllText(hashFile)).AsArray().Select(x => (string)x));
 
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            _listener.Start();
-            Task.Run(ListenAsync);
+            _listener = new Listener("Cloud", Handle, "127.0.0.1", port);
         }
 
-        async Task ListenAsync()
+        void Handle(HttpListenerRequest request, HttpListenerResponse response)
         {
-            while (_listener.IsListening)
+            if (request.HttpMethod == "GET" && request.QueryString["call"] == "getinventory")
             {
-                HttpListenerContext context;
-                try { context = await _listener.GetContextAsync(); }
-                catch { return; }
-                _ = Task.Run(() => Handle(context));
-            }
-        }
-
-        void Handle(HttpListenerContext context)
-        {
-            if (context.Request.HttpMethod == "GET" && context.Request.QueryString["call"] == "getinventory")
-            {
-                Reply(context, "text/csv; charset=utf-8", Inventory());
+                Listener.Reply(response, "text/csv; charset=utf-8", Inventory());
                 return;
             }
             JsonObject answer;
             try
             {
                 string body;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
                     body = reader.ReadToEnd();
-                var request = string.IsNullOrWhiteSpace(body) ? new JsonObject() : JsonNode.Parse(body).AsObject();
+                var json = string.IsNullOrWhiteSpace(body) ? new JsonObject() : JsonNode.Parse(body).AsObject();
                 lock (_lock)
                 {
-                    answer = Answer(context.Request.Url.AbsolutePath.Trim('/'), request);
+                    answer = Answer(request.Url.AbsolutePath.Trim('/'), json);
                 }
             }
             catch (Exception ex)
@@ -116,19 +102,10 @@ namespace BraraNo.Servers
             }
             if (answer == null)
             {
-                context.Response.StatusCode = 404;
+                response.StatusCode = 404;
                 answer = Error(-3, "Unbekannter Pfad");
             }
-            Reply(context, "application/json; charset=utf-8", answer.ToJsonString(JsonOptions));
-        }
-
-        static void Reply(HttpListenerContext context, string contentType, string text)
-        {
-            var bytes = Encoding.UTF8.GetBytes(text);
-            context.Response.ContentType = contentType;
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            Listener.Reply(response, "application/json; charset=utf-8", answer.ToJsonString(JsonOptions));
         }
 
         /// <summary>One line per device (not per channel): interface;address;type;firmware.</summary>
@@ -268,9 +245,6 @@ namespace BraraNo.Servers
             return answer;
         }
 
-        public void Dispose()
-        {
-            try { _listener.Stop(); _listener.Close(); } catch { }
-        }
+        public void Dispose() => _listener.Dispose();
     }
 }

@@ -1,23 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using BraraNo.Servers;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
-using BraraNo.Shared.DL;
 using BraraNo.Shared.Model;
 using HomegearLib;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
     public class CameraTests : IDisposable
     {
-        static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data");
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.CameraTests." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("CameraTests");
         readonly int _port = FreePort();
         readonly CameraServer _camera;
         // The camera's address as the app keeps it: an IP, here with the stand-in's port.
@@ -26,23 +23,12 @@ namespace BraraNo.Tests
         public CameraTests()
         {
             Directory.CreateDirectory(_dir);
-            AndroidStub.Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
             _camera = new CameraServer(_port, Data);
             _ip = $"127.0.0.1:{_port}";
         }
 
         public void Dispose() => _camera.Dispose();
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
 
         [Fact]
         public async Task Info_with_the_right_password_logs_in_and_a_wrong_one_gives_no_name()

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using BraraNo.Shared;
 using BraraNo.Shared.BL;
@@ -10,6 +8,7 @@ using BraraNo.Shared.CL;
 using BraraNo.Shared.DAL;
 using BraraNo.Shared.DL;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 using Builder = BraraNo.Shared.BL.Program.ProgrammSkriptBuilder;
 using CcuServer = BraraNo.Servers.CcuServer;
 
@@ -17,17 +16,14 @@ namespace BraraNo.Tests
 {
     public class CcuScriptTests : IDisposable
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.CcuScriptTests." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("CcuScriptTests");
         readonly CcuServer _server;
         readonly CCU _ccu;
 
         public CcuScriptTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = new CcuServer(port, Path.Combine(AppContext.BaseDirectory, "data"));
+            var port = FreePort();
+            _server = new CcuServer(port, Data);
             _ccu = new CCU { ID = Guid.NewGuid(), IP = "127.0.0.1:" + port, CloudMaticId = 0, ModelDescription = "HomeMatic Central NEQ1234567" };
             MarcelloDatabase.DataFolder = _dir;
             MarcelloDatabase.Reset();

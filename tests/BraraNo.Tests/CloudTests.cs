@@ -1,18 +1,13 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using BraraNo.Droid;
 using BraraNo.Servers;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
-using BraraNo.Shared.DL;
 using BraraNo.Shared.Services;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
@@ -23,16 +18,10 @@ namespace BraraNo.Tests
 
         public CloudTests()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "BraraNo.CloudTests." + Guid.NewGuid().ToString("N"));
-            AndroidStub.Device.DataDir = dir;
-            MarcelloDatabase.DataFolder = dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(TempDir("CloudTests"));
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server = new CloudServer(port, Path.Combine(AppContext.BaseDirectory, "data"));
+            var port = FreePort();
+            _server = new CloudServer(port, Data);
             _url = $"http://127.0.0.1:{port}/";
             EssentialSettings.EasyServerUrl = _url;
         }
@@ -68,8 +57,8 @@ namespace BraraNo.Tests
             Assert.StartsWith("GCM-", tag);
             Assert.True(EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
 
-            Assert.Equal(0, await PostAsync($"{{\"apiKey\":\"{tag}\",\"title\":\"Rauch\",\"message\":\"Rauch erkannt\"}}"));
-            Assert.Equal(0, await PostAsync("{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"\",\"message\":\"Hallo\"}"));
+            Assert.Equal(0, await PushSendAsync(_url, $"{{\"apiKey\":\"{tag}\",\"title\":\"Rauch\",\"message\":\"Rauch erkannt\"}}"));
+            Assert.Equal(0, await PushSendAsync(_url, "{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"\",\"message\":\"Hallo\"}"));
 
             await PushMessage.GetAndStoreMissedPushMessagesFromServer();
             await PushMessage.GetAndStoreMissedPushMessagesFromServer();
@@ -79,14 +68,7 @@ namespace BraraNo.Tests
 
             await RegistrationHelper.UnRegisterPush(null);
             Assert.False(EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
-            Assert.Equal(-1, await PostAsync($"{{\"apiKey\":\"{tag}\",\"title\":\"x\",\"message\":\"y\"}}"));
-        }
-
-        async Task<int> PostAsync(string json)
-        {
-            using var client = new HttpClient();
-            var response = await client.PostAsync(_url + "push/send", new StringContent(json, Encoding.UTF8, "application/json"));
-            return System.Text.Json.JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("status").GetInt32();
+            Assert.Equal(-1, await PushSendAsync(_url, $"{{\"apiKey\":\"{tag}\",\"title\":\"x\",\"message\":\"y\"}}"));
         }
     }
 }

@@ -1,43 +1,31 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Android.Widget;
 using AndroidStub;
 using BraraNo.Droid;
 using BraraNo.Host;
-using BraraNo.Shared.DL;
 using Plugin.CurrentActivity;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
     /// <summary>The application class, the contact page and the app's dialogs (issue 10), through the host.</summary>
     public class DialogsTests : IDisposable
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.Dialogs." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("Dialogs");
         readonly AppHost _host = new AppHost();
 
         public DialogsTests()
         {
-            Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
             // No server is needed; the unused addresses point at a closed loopback port.
             _host.Start(_dir, "http://127.0.0.1:9", "http://127.0.0.1:9");
             Until(() => Device.Top is ChooseUsageActivity);
         }
 
         public void Dispose() => Device.Reset();
-
-        static void Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++)
-                Thread.Sleep(50);
-            AppHost.Idle();
-            Assert.True(condition());
-        }
 
         static Android.App.Dialog Shown() => Device.Dialogs.LastOrDefault(d => d.IsShowing);
 

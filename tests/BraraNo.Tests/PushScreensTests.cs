@@ -1,10 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using AndroidStub;
 using BraraNo.Droid;
@@ -12,26 +7,23 @@ using BraraNo.Host;
 using BraraNo.Servers;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
-using BraraNo.Shared.DL;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
     /// <summary>The push screens (issue 5), driven through the host as a user does, against the cloud stand-in.</summary>
     public class PushScreensTests : IDisposable
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.PushScreens." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("PushScreens");
         readonly CloudServer _cloud;
         readonly string _url;
         readonly AppHost _host = new AppHost();
 
         public PushScreensTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _cloud = new CloudServer(port, Path.Combine(AppContext.BaseDirectory, "data"));
+            var port = FreePort();
+            _cloud = new CloudServer(port, Data);
             _url = $"http://127.0.0.1:{port}/";
         }
 
@@ -44,9 +36,7 @@ namespace BraraNo.Tests
         /// <summary>The data an earlier run left (settings with TypeOfUse 4, optionally the push account), then the app started.</summary>
         void Start(EasyPushData oldPushData = null, bool storedAccount = false)
         {
-            Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
             SettingsRepository.Save(new Settings { ID = Guid.NewGuid(), TypeOfUse = 4, PushData = oldPushData });
             if (storedAccount)
             {
@@ -71,14 +61,7 @@ namespace BraraNo.Tests
             lock (Device.Toasts) return Device.Toasts.Contains(text);
         }
 
-        async Task<int> SendAsync(string json)
-        {
-            using var client = new HttpClient();
-            var response = await client.PostAsync(_url + "push/send", new StringContent(json, Encoding.UTF8, "application/json"));
-            return System.Text.Json.JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("status").GetInt32();
-        }
-
-        Task<int> SendToTagAsync(string tag) => SendAsync($"{{\"apiKey\":\"{tag}\",\"title\":\"T\",\"message\":\"M\"}}");
+        Task<int> SendToTagAsync(string tag) => PushSendAsync(_url, $"{{\"apiKey\":\"{tag}\",\"title\":\"T\",\"message\":\"M\"}}");
 
         [Fact]
         public async Task Push_login_with_good_data_registers_and_opens_the_messages_in_edit_mode_only_closes()
@@ -111,8 +94,8 @@ namespace BraraNo.Tests
         {
             Start(storedAccount: true);
             WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
-            Assert.Equal(0, await SendAsync("{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Rauch\",\"message\":\"Rauch erkannt\"}"));
-            Assert.Equal(0, await SendAsync("{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Fenster\",\"message\":\"Fenster offen\"}"));
+            Assert.Equal(0, await PushSendAsync(_url, "{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Rauch\",\"message\":\"Rauch erkannt\"}"));
+            Assert.Equal(0, await PushSendAsync(_url, "{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Fenster\",\"message\":\"Fenster offen\"}"));
 
             _host.Do("menu action_settings");
             Assert.True(Device.Run(() => Device.Top).Intent.GetBooleanExtra(PushLoginActivity.EDIT_MODE, false));

@@ -1,11 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
-using BraraNo.Shared.DL;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
@@ -13,10 +12,7 @@ namespace BraraNo.Tests
     {
         public PushTests()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "BraraNo.PushTests." + Guid.NewGuid().ToString("N"));
-            AndroidStub.Device.DataDir = dir;
-            MarcelloDatabase.DataFolder = dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(TempDir("PushTests"));
         }
 
         [Fact]

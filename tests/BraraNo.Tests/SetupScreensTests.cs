@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using AndroidStub;
 using BraraNo.Droid;
 using BraraNo.Host;
 using BraraNo.Servers;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
-using BraraNo.Shared.DL;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
@@ -20,18 +16,15 @@ namespace BraraNo.Tests
     public class SetupScreensTests : IDisposable
     {
         const string ListId = "settings_smarthomeconfigurations_lstSmartHomeConfigurations";
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.Setup." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("Setup");
         readonly CloudServer _cloud;
         readonly int _port;
         readonly AppHost _host = new AppHost();
 
         public SetupScreensTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _cloud = new CloudServer(_port, Path.Combine(AppContext.BaseDirectory, "data"));
+            _port = FreePort();
+            _cloud = new CloudServer(_port, Data);
         }
 
         public void Dispose()
@@ -43,9 +36,7 @@ namespace BraraNo.Tests
         /// <summary>Starts the app on a fresh data folder, waits for the usage choice, then stores the given configurations.</summary>
         void Start(params SmartHomeConfiguration[] stored)
         {
-            Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
             _host.Start(_dir, $"http://127.0.0.1:{_port}");
             Until(() => Device.Top is ChooseUsageActivity);
             foreach (var configuration in stored)
@@ -60,14 +51,6 @@ namespace BraraNo.Tests
             configuration.CloudMatic.Password = "sonne42";
             configuration.CloudMatic.IsAutoLoginActivated = true;
             return configuration;
-        }
-
-        static void Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++)
-                Thread.Sleep(50);
-            AppHost.Idle();
-            Assert.True(condition());
         }
 
         static T Top<T>() where T : Android.App.Activity => Assert.IsType<T>(Device.Top);

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using Android.Net.Http;
 using Android.Webkit;
 using AndroidStub;
@@ -16,9 +14,9 @@ using BraraNo.Host;
 using BraraNo.Servers;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
-using BraraNo.Shared.DL;
 using BraraNo.Shared.Services;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
@@ -26,7 +24,7 @@ namespace BraraNo.Tests
     public class SmartHomeScreenTests : IDisposable
     {
         const string CloudUrl = "https://1001.cloud-service.example/cmsh/v2/index.html";
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.SmartHome." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("SmartHome");
         readonly string _serverDir;
         readonly X509Certificate2 _pinned = SelfSigned("pinned"), _unknown = SelfSigned("unknown");
         readonly CloudServer _cloud;
@@ -39,7 +37,7 @@ namespace BraraNo.Tests
             _serverDir = Path.Combine(_dir, "server");
             Directory.CreateDirectory(_serverDir);
             foreach (var file in new[] { "accounts.json", "ccu-devices.json" })
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "data", file), Path.Combine(_serverDir, file));
+                File.Copy(Path.Combine(Data, file), Path.Combine(_serverDir, file));
             File.WriteAllText(Path.Combine(_serverDir, "keypinning.json"), $"[\"{Convert.ToBase64String(SHA256.HashData(_pinned.PublicKey.ExportSubjectPublicKeyInfo()))}\"]");
             _port = FreePort();
             _cloud = new CloudServer(_port, _serverDir);
@@ -52,15 +50,6 @@ namespace BraraNo.Tests
             _cloud.Dispose();
         }
 
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         static X509Certificate2 SelfSigned(string name)
         {
             using var rsa = RSA.Create(2048);
@@ -71,9 +60,7 @@ namespace BraraNo.Tests
         /// <summary>The cloud configuration as the setup screens leave it (active, auto-login), then the app started.</summary>
         SmartHomeConfiguration Start(Action<SmartHomeConfiguration> edit = null)
         {
-            Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
             var config = new SmartHomeConfiguration { ID = Guid.NewGuid(), Name = "Zuhause" };
             config.CloudMatic.Id = 1001;
             config.CloudMatic.Username = "anna";
@@ -99,19 +86,11 @@ namespace BraraNo.Tests
         }
 
         // The splash hands over from a thread-pool thread, which the host's idle wait does not see.
-        static void HandedOver() => Until(() => Device.Top is Android.App.Activity top && !(top is SplashActivity) && !top.IsFinishing);
+        static void HandedOver() => Until(() => Device.Top is Android.App.Activity top && !(top is SplashActivity) && !top.IsFinishing, 100);
 
         static T Top<T>() where T : Android.App.Activity => Assert.IsType<T>(Device.Top);
 
         static WebView Web() => Device.Run(() => Device.Top.FindViewById<WebView>(BraraNo.Droid.Resource.Id.webview));
-
-        static void Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-                Thread.Sleep(50);
-            AppHost.Idle();
-            Assert.True(condition());
-        }
 
         [Fact]
         public void Opens_the_cloud_web_interface_and_without_a_connection_the_configurations()
@@ -154,7 +133,7 @@ namespace BraraNo.Tests
             _host.Back();
 
             _host.Navigate($"http://127.0.0.1:{_port}/cmsh/inventory.cgi?call=getinventory");
-            Until(() => Device.ExternalIntents.Any(i => i.Action == Android.Content.Intent.ActionView));
+            Until(() => Device.ExternalIntents.Any(i => i.Action == Android.Content.Intent.ActionView), 100);
             var view = Device.ExternalIntents.Last();
             Assert.Equal("text/*", view.Type);
             var csv = File.ReadAllText(new Uri(view.Data.ToString()).LocalPath);
@@ -219,7 +198,7 @@ namespace BraraNo.Tests
             _host.Back();
             _host.Drawer("nav_configurations");
             Top<SmartHomeConfigurationsActivity>();
-            Until(() => Device.Run(() => Device.Dialogs.Count == 0)); // loaded (the loading dialog would take the Back)
+            Until(() => Device.Run(() => Device.Dialogs.Count == 0), 100); // loaded (the loading dialog would take the Back)
             _host.Back();
             _host.Drawer("nav_settings");
             Assert.True(Top<CloudmaticCloudActivity>().Intent.GetBooleanExtra("openedForSettings", false));
@@ -296,9 +275,7 @@ namespace BraraNo.Tests
                     context.Response.Close();
                 }
             });
-            Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
 
             Assert.Equal("http://127.0.0.1/cmsh/v2/index.html", await config.DetermineUrlAsync(true));
             page = "It works!";

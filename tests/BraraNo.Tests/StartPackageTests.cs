@@ -3,29 +3,24 @@ using System.Collections.Generic;
 using System.IO;
 using System.Json;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using BraraNo.Servers;
 using BraraNo.Shared;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
-using BraraNo.Shared.DL;
 using BraraNo.Shared.Enums;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
     public class StartPackageTests : IDisposable
     {
-        static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data");
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.StartPackageTests." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("StartPackageTests");
 
         public StartPackageTests()
         {
             Directory.CreateDirectory(_dir);
-            AndroidStub.Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
         }
 
         public void Dispose()
@@ -34,15 +29,6 @@ namespace BraraNo.Tests
             custom.SelectedCcu = null;
             custom.SelectedDevice = null;
             custom.CustomersPackage = null;
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         static KeyValuePair<string, JsonValue> Pair(string json) => ((JsonObject)JsonValue.Parse(json)).First();

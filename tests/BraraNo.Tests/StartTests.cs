@@ -1,27 +1,24 @@
 using System;
-using System.IO;
-using System.Threading;
 using AndroidStub;
 using BraraNo.Droid;
 using BraraNo.Host;
 using BraraNo.Shared.DAL;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
     /// <summary>The start through SplashActivity in the host (issue 2).</summary>
     public class StartTests : IDisposable
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.Start." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("Start");
         readonly AppHost _host = new AppHost();
 
         public void Dispose() => Device.Reset();
 
         void WaitFor<T>()
         {
-            for (int i = 0; i < 200 && !(Device.Top is T); i++)
-                Thread.Sleep(50);
-            AppHost.Idle();
+            Until(() => Device.Top is T);
             Assert.IsType<T>(Device.Top);
         }
 

@@ -6,12 +6,13 @@ using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
 using BraraNo.Shared.DL;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
     public class StoreTests : IDisposable
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.StoreTests." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("StoreTests");
 
         public StoreTests()
         {

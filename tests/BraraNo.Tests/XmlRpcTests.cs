@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
@@ -17,6 +15,7 @@ using BraraNo.Shared.DL;
 using BraraNo.XmlRpc;
 using HomeMatic.Remoting;
 using Xunit;
+using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
@@ -24,20 +23,18 @@ namespace BraraNo.Tests
     {
         static readonly HttpClient Http = new HttpClient();
         static readonly string[] SixIds = { "EASY_APP__BidCos_RF", "EASY_APP__BidCos_Wired", "EASY_APP__HomeMaticInternalDevices", "EASY_APP__HomeMaticIp", "EASY_APP__HomeMaticVirtualDevices", "EASY_APP__Homegear" };
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "BraraNo.XmlRpcTests." + Guid.NewGuid().ToString("N"));
+        readonly string _dir = TempDir("XmlRpcTests");
         readonly CcuRpcServer _ccu;
         RpcService Service => RpcService.Instance;
 
         public XmlRpcTests()
         {
-            AndroidStub.Device.DataDir = _dir;
-            MarcelloDatabase.DataFolder = _dir;
-            MarcelloDatabase.Reset();
+            UseDataFolder(_dir);
             var settings = SettingsRepository.Get(false);
             settings.Ccu = new CCU { ID = Guid.NewGuid(), IP = "127.0.0.2", ModelDescription = "HomeMatic Central TEST0001" };
             SettingsRepository.Save(settings);
             // The unit on 127.0.0.2, so a running stand-in program does not get in the way.
-            _ccu = new CcuRpcServer(Path.Combine(AppContext.BaseDirectory, "data"), "127.0.0.2");
+            _ccu = new CcuRpcServer(Data, "127.0.0.2");
         }
 
         public void Dispose()
@@ -183,10 +180,7 @@ namespace BraraNo.Tests
         [Fact]
         public void Server_reads_and_writes_the_value_types_multicall_faults_and_GET()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = FreePort();
             var server = new XmlRpcServer(IPAddress.Loopback, port);
             server.Add("", new Echo());
             NameValueCollection query = null;
