@@ -39,7 +39,6 @@ namespace AndroidX.AppCompat.App
 
         public bool IsShowing { get; private set; } = true;
         public bool DisplayHomeAsUpEnabled { get; private set; }
-        public bool DisplayShowTitleEnabled { get; private set; } = true;
         public int HomeAsUpIndicator { get; private set; }
         public bool ShowHideAnimationEnabled { get; private set; }
 
@@ -50,7 +49,6 @@ namespace AndroidX.AppCompat.App
         }
 
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
-        public void SetDisplayShowTitleEnabled(bool showTitle) => DisplayShowTitleEnabled = showTitle;
         public void SetHomeAsUpIndicator(int resId) => HomeAsUpIndicator = resId;
         public void SetShowHideAnimationEnabled(bool enabled) => ShowHideAnimationEnabled = enabled;
         // As AppCompat's toolbar action bar: hiding it hides the toolbar view.
@@ -109,6 +107,5 @@ namespace AndroidX.Core.View
     public static class GravityCompat
     {
         public const int Start = 8388611;
-        public const int End = 8388613;
     }
 }

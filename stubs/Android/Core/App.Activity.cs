@@ -16,7 +16,6 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
     }
 
     public partial class Activity : ContextWrapper
@@ -49,7 +48,7 @@ namespace Android.App
         public MenuInflater MenuInflater => menuInflater ??= new MenuInflater(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public FragmentManager FragmentManager => fragmentManager ??= new FragmentManager(this);
-        public ActionBar ActionBar => actionBar ??= new ActionBar(this);
+        public ActionBar ActionBar => actionBar ??= new ActionBar();
         public View CurrentFocus => Window.CurrentFocus;
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed => state == State.Destroyed;
@@ -61,7 +60,6 @@ namespace Android.App
 
         // ---------- content ----------
         public void SetContentView(int layoutResID) => Window.SetContentView(layoutResID);
-        public void SetContentView(View view) => Window.SetContentView(view);
 
         public View FindViewById(int id) => Window.FindViewById(id) ?? actionBar?.CustomView?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
@@ -110,15 +108,13 @@ namespace Android.App
             if (Device.IsMainThread) action(); else Device.Post(action);
         }
 
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
-
         public void SetResult(Result resultCode, Intent data)
         {
             this.resultCode = resultCode;
             resultData = data;
         }
 
-        public override void StartActivity(Intent intent) => StartFrom(this, intent, -1);
+        public void StartActivity(Intent intent) => StartFrom(this, intent, -1);
 
         public void StartActivityForResult(Intent intent, int requestCode) => StartFrom(this, intent, requestCode);
 

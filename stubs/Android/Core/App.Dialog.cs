@@ -23,11 +23,10 @@ namespace Android.App
         // ----- stand-in record members -----
         public string TitleText { get; protected set; }
         public virtual string MessageText { get; protected set; }
-        /// <summary>The content: the view set with SetView/SetContentView.</summary>
+        /// <summary>The content: the view set with SetView.</summary>
         public View ContentView { get; protected set; }
         public virtual IReadOnlyList<(int Which, string Text)> ButtonTexts => Array.Empty<(int, string)>();
         public bool IsShowing { get; private set; }
-        public bool IsCancelable => cancelable;
 
         internal DialogFragment OwnerFragment;
 
@@ -36,21 +35,6 @@ namespace Android.App
 
         public void SetTitle(string title) => TitleText = title;
         public void SetCancelable(bool flag) => cancelable = flag;
-
-        public void SetContentView(int layoutResID)
-        {
-            Window.SetContentView(layoutResID);
-            ContentView = ((ViewGroup)Window.DecorView).ChildCount > 0 ? ((ViewGroup)Window.DecorView).GetChildAt(0) : Window.DecorView;
-        }
-
-        public void SetContentView(View view)
-        {
-            Window.SetContentView(view);
-            ContentView = view;
-        }
-
-        public View FindViewById(int id) => Window.FindViewById(id);
-        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public virtual void Show()
         {
@@ -84,9 +68,6 @@ namespace Android.App
         /// <summary>Stand-in: taps the button (DialogButtonType value).</summary>
         public virtual void PerformButton(int which) =>
             throw new InvalidOperationException("The dialog has no button " + which);
-
-        /// <summary>The button view, null while not shown (as Android).</summary>
-        public virtual Button GetButton(int whichButton) => null;
 
         public override string ToString()
         {
@@ -142,7 +123,8 @@ namespace Android.App
                     if (entry.View == null) entry.View = new Button(Context) { Text = entry.Text };
         }
 
-        public override Button GetButton(int whichButton)
+        /// <summary>The button view, null while not shown (as Android).</summary>
+        public Button GetButton(int whichButton)
         {
             lock (buttons) return IsShowing && buttons.TryGetValue(whichButton, out var entry) ? entry.View : null;
         }
@@ -164,23 +146,17 @@ namespace Android.App
         public class Builder : Java.Lang.Object
         {
             readonly Context context;
-            string title, message;
+            string message;
             View view;
-            bool cancelable = true;
             readonly List<(int Which, string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new List<(int, string, EventHandler<DialogClickEventArgs>)>();
 
             public Builder(Context context) { this.context = context; }
 
-            public Context Context => context;
-
-            public Builder SetTitle(string title) { this.title = title; return this; }
             public Builder SetMessage(string message) { this.message = message; return this; }
             public Builder SetView(View view) { this.view = view; return this; }
-            public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(DialogButtonType.Positive, text, handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(DialogButtonType.Negative, text, handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Add(DialogButtonType.Neutral, text, handler);
 
             Builder Add(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
             {
@@ -192,18 +168,9 @@ namespace Android.App
             public AlertDialog Create()
             {
                 var dialog = new AlertDialog(context);
-                dialog.SetTitle(title);
                 dialog.SetMessage(message);
                 if (view != null) dialog.SetView(view);
-                dialog.SetCancelable(cancelable);
                 foreach (var b in buttons) dialog.SetButton(b.Which, b.Text, b.Handler);
-                return dialog;
-            }
-
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
                 return dialog;
             }
         }

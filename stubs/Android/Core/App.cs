@@ -61,16 +61,12 @@ namespace Android.App
     public enum ActionBarNavigationMode
     {
         Standard = 0,
-        List = 1,
-        Tabs = 2,
     }
 
     [Flags]
     public enum ActionBarDisplayOptions
     {
-        UseLogo = 1,
         ShowHome = 2,
-        HomeAsUp = 4,
         ShowTitle = 8,
         ShowCustom = 16,
     }
@@ -78,16 +74,13 @@ namespace Android.App
     /// <summary>The platform action bar of an Activity.</summary>
     public class ActionBar : Java.Lang.Object
     {
-        readonly Activity activity;
-
-        internal ActionBar(Activity activity) { this.activity = activity; }
+        internal ActionBar() { }
 
         public bool HomeButtonEnabled { get; private set; }
         public bool DisplayHomeAsUpEnabled { get; private set; }
         public ActionBarNavigationMode NavigationMode { get; set; }
         public ActionBarDisplayOptions DisplayOptions { get; set; } = ActionBarDisplayOptions.ShowHome | ActionBarDisplayOptions.ShowTitle;
         public View CustomView { get; private set; }
-        public string Title => activity.Title;
 
         public void SetHomeButtonEnabled(bool enabled) => HomeButtonEnabled = enabled;
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
@@ -98,11 +91,8 @@ namespace Android.App
             CustomView = view;
         }
 
-        public void SetCustomView(View view) => CustomView = view;
-
         public class LayoutParams : ViewGroup.MarginLayoutParams
         {
-            public LayoutParams(int width, int height) : base(width, height) { }
             public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
             public GravityFlags Gravity { get; set; }
         }
@@ -112,22 +102,6 @@ namespace Android.App
     {
         internal FragmentManager(Activity activity) { Activity = activity; }
         internal Activity Activity { get; }
-        readonly Dictionary<string, Fragment> byTag = new Dictionary<string, Fragment>();
-
-        public Fragment FindFragmentByTag(string tag)
-        {
-            lock (byTag) return tag != null && byTag.TryGetValue(tag, out var f) ? f : null;
-        }
-
-        internal void Add(Fragment f)
-        {
-            if (f.Tag != null) lock (byTag) byTag[f.Tag] = f;
-        }
-
-        internal void Remove(Fragment f)
-        {
-            if (f.Tag != null) lock (byTag) if (byTag.TryGetValue(f.Tag, out var g) && g == f) byTag.Remove(f.Tag);
-        }
     }
 
     public class Fragment : Java.Lang.Object
@@ -135,8 +109,6 @@ namespace Android.App
         public Fragment() { }
 
         public Activity Activity { get; internal set; }
-        public string Tag { get; internal set; }
-        public bool IsAdded => Activity != null;
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual void OnStart() { }
@@ -147,8 +119,6 @@ namespace Android.App
     /// <summary>Shows the dialog made by OnCreateDialog; Show commits on the UI thread, as Android does.</summary>
     public class DialogFragment : Fragment
     {
-        FragmentManager manager;
-
         public DialogFragment() { }
 
         public Dialog Dialog { get; private set; }
@@ -164,12 +134,9 @@ namespace Android.App
 
         public void Show(FragmentManager manager, string tag)
         {
-            this.manager = manager;
-            Tag = tag;
             Device.Post(() =>
             {
                 Activity = manager.Activity;
-                manager.Add(this);
                 OnCreate(null);
                 Dialog = OnCreateDialog(null);
                 Dialog.SetCancelable(cancelable);
@@ -184,14 +151,11 @@ namespace Android.App
             if (Dialog != null && !Dialog.IsShowing) Dialog.Show();
         }
 
-        public void Dismiss() => Dialog?.Dismiss();
-
         internal void OnDialogDismissed()
         {
             if (Activity == null) return;
             OnStop();
             OnDestroy();
-            manager?.Remove(this);
             Activity = null;
         }
     }
@@ -207,15 +171,11 @@ namespace Android.App
         public bool Exported { get; set; }
         public string Icon { get; set; }
         public string RoundIcon { get; set; }
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = false, Inherited = false)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
@@ -224,6 +184,5 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
         public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
     }
 }

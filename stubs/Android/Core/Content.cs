@@ -44,12 +44,6 @@ namespace Android.Content
             }
         }
 
-        /// <summary>Starts an app activity, or records the intent as external when no app activity is its target.</summary>
-        public virtual void StartActivity(Intent intent)
-        {
-            Android.App.Activity.StartFrom(this, intent, -1);
-        }
-
         public virtual void SendBroadcast(Intent intent)
         {
             AndroidStub.Device.Write("broadcast " + intent);
@@ -80,9 +74,6 @@ namespace Android.Content
     public enum ActivityFlags
     {
         ReorderToFront = 0x00020000,
-        NoHistory = 0x40000000,
-        NewTask = 0x10000000,
-        ClearTask = 0x00008000,
         ClearTop = 0x04000000,
         SingleTop = 0x20000000,
     }
@@ -121,19 +112,12 @@ namespace Android.Content
             TargetType = type;
             Component = new ComponentName(packageContext?.PackageName ?? AndroidStub.Device.PackageName, type?.FullName);
         }
-        public Intent(Intent other)
-        {
-            Action = other.Action; Data = other.Data; Type = other.Type; Flags = other.Flags; Component = other.Component;
-            TargetType = other.TargetType; categories.AddRange(other.categories);
-            if (other.extras != null) extras = new Bundle(other.extras);
-        }
 
         public string Action { get; private set; }
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
         public ActivityFlags Flags { get; private set; }
         public ComponentName Component { get; private set; }
-        public ICollection<string> Categories => categories.Count == 0 ? null : categories;
 
         /// <summary>A copy of the extras; null when there are none.</summary>
         public Bundle Extras => extras == null || extras.IsEmpty ? null : new Bundle(extras);
@@ -142,20 +126,15 @@ namespace Android.Content
 
         public Intent PutExtra(string name, string value) { E.PutString(name, value); return this; }
         public Intent PutExtra(string name, bool value) { E.PutBoolean(name, value); return this; }
-        public Intent PutExtra(string name, int value) { E.PutInt(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { E.PutParcelable(name, value); return this; }
 
-        public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
         public string GetStringExtra(string name) => extras?.GetString(name);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
-        public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
-        public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name);
 
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent AddCategory(string category) { if (!categories.Contains(category)) categories.Add(category); return this; }
-        public bool HasCategory(string category) => categories.Contains(category);
         public Intent SetType(string type) { Type = type; Data = null; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; Type = null; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
@@ -205,8 +184,6 @@ namespace Android.Content
 
     public interface IDialogInterface
     {
-        void Cancel();
-        void Dismiss();
     }
 
     public class DialogClickEventArgs : EventArgs

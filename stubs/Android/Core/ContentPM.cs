@@ -15,10 +15,7 @@ namespace Android.Content.PM
 
     public enum LaunchMode
     {
-        Multiple = 0,
         SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 
     public enum Permission
@@ -30,7 +27,6 @@ namespace Android.Content.PM
     [Flags]
     public enum PackageInfoFlags
     {
-        None = 0,
     }
 
     public class PackageInfo : Java.Lang.Object
@@ -140,11 +136,6 @@ namespace Android.Content.PM
                 list.AddRange(result);
             }
             return true;
-        }
-
-        public void RemoveDynamicShortcuts(IList<string> shortcutIds)
-        {
-            lock (AndroidStub.Device.Shortcuts) AndroidStub.Device.Shortcuts.RemoveAll(s => shortcutIds.Contains(s.Id));
         }
 
         public void RemoveAllDynamicShortcuts()

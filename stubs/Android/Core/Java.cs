@@ -19,7 +19,6 @@ namespace Java.Lang
 
     public interface ICharSequence
     {
-        int Length();
     }
 }
 
@@ -30,28 +29,17 @@ namespace Java.IO
         public File(string path) { Path = path; }
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
-        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public override string ToString() => Path;
     }
 }
 
+// The app's files import these namespaces but call nothing in them.
 namespace Java.Util
 {
-    public sealed class Locale : Java.Lang.Object
-    {
-        readonly System.Globalization.CultureInfo culture;
-        Locale(System.Globalization.CultureInfo culture) { this.culture = culture; }
-        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture);
-        public string Language => culture.TwoLetterISOLanguageName;
-        public override string ToString() => culture.Name.Replace('-', '_');
-    }
+    public sealed class Locale : Java.Lang.Object { }
 }
 
 namespace Java.Nio.FileNio
 {
-    public static class Files
-    {
-        public static bool Exists(Java.IO.File file) => file.Exists();
-    }
+    public static class Files { }
 }

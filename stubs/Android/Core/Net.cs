@@ -5,10 +5,6 @@ namespace Android.Net
 {
     public abstract class Uri : Java.Lang.Object
     {
-        public abstract string Scheme { get; }
-        public abstract string Host { get; }
-        public abstract string Path { get; }
-
         public static Uri Parse(string uriString) => new StringUri(uriString ?? throw new ArgumentNullException(nameof(uriString)));
 
         public static Uri FromFile(Java.IO.File file)
@@ -20,17 +16,12 @@ namespace Android.Net
         sealed class StringUri : Uri
         {
             readonly string text;
-            readonly System.Uri parsed;
 
             public StringUri(string text)
             {
                 this.text = text;
-                System.Uri.TryCreate(text, UriKind.Absolute, out parsed);
             }
 
-            public override string Scheme => parsed?.Scheme ?? (text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null);
-            public override string Host => parsed?.Host;
-            public override string Path => parsed != null ? System.Uri.UnescapeDataString(parsed.AbsolutePath) : text;
             public override string ToString() => text;
             public override bool Equals(object obj) => obj is StringUri o && o.text == text;
             public override int GetHashCode() => text.GetHashCode();
@@ -46,8 +37,6 @@ namespace Android.Net.Http
         Expired = 1,
         Idmismatch = 2,
         Untrusted = 3,
-        DateInvalid = 4,
-        Invalid = 5,
     }
 
     /// <summary>A server certificate as the web view reports it.</summary>
@@ -63,8 +52,6 @@ namespace Android.Net.Http
 
         public string IssuedTo => certificate.Subject;
         public string IssuedBy => certificate.Issuer;
-        public DateTime ValidNotBefore => certificate.NotBefore;
-        public DateTime ValidNotAfter => certificate.NotAfter;
 
         /// <summary>As Android: the bundle holds the DER bytes under "x509-certificate".</summary>
         public static Android.OS.Bundle SaveState(SslCertificate certificate)

@@ -8,8 +8,6 @@ namespace Android.OS
 
     public interface IBinder { }
 
-    public class Binder : Java.Lang.Object, IBinder { }
-
     public sealed class Bundle : Java.Lang.Object, IParcelable
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
@@ -18,40 +16,23 @@ namespace Android.OS
         public Bundle(Bundle other) { if (other != null) foreach (var kv in other.values) values[kv.Key] = kv.Value; }
 
         public bool IsEmpty => values.Count == 0;
-        public int Size() => values.Count;
         public ICollection<string> KeySet() => values.Keys;
-        public bool ContainsKey(string key) => values.ContainsKey(key);
-        public void Remove(string key) => values.Remove(key);
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
 
         public void PutString(string key, string value) => values[key] = value;
         public string GetString(string key) => Get(key) as string;
-        public string GetString(string key, string defaultValue) => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 
         public void PutBoolean(string key, bool value) => values[key] = value;
         public bool GetBoolean(string key, bool defaultValue = false) => values.TryGetValue(key, out var v) && v is bool b ? b : defaultValue;
-
-        public void PutInt(string key, int value) => values[key] = value;
-        public int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
 
         public void PutByteArray(string key, byte[] value) => values[key] = value;
         public byte[] GetByteArray(string key) => Get(key) as byte[];
 
         public void PutParcelable(string key, IParcelable value) => values[key] = value;
-        public Java.Lang.Object GetParcelable(string key) => Get(key) as Java.Lang.Object;
     }
 
     public enum BuildVersionCodes
     {
-        Kitkat = 19,
-        Lollipop = 21,
-        M = 23,
-        N = 24,
-        NMr1 = 25,
-        O = 26,
-        P = 28,
-        Q = 29,
-        R = 30,
     }
 
     public static class Build
@@ -59,7 +40,6 @@ namespace Android.OS
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => (BuildVersionCodes)AndroidStub.Device.SdkLevel;
-            public static string Release => AndroidStub.Device.SdkLevel.ToString();
         }
     }
 

@@ -3,8 +3,6 @@ namespace Android.Util
 {
     public enum ComplexUnitType
     {
-        Px = 0,
         Dip = 1,
-        Sp = 2,
     }
 }

@@ -55,8 +55,6 @@ namespace AndroidX.DrawerLayout.Widget
 
         public void OpenDrawer(int gravity) => _open.Add(gravity);
 
-        public void CloseDrawer(int gravity) => _open.Remove(gravity);
-
         public void CloseDrawers() => _open.Clear();
 
         public bool IsDrawerOpen(int drawerGravity) => _open.Contains(drawerGravity);
@@ -76,8 +74,6 @@ namespace Google.Android.Material.Navigation
         public NavigationView(Context context) : base(context) { }
 
         public IMenu Menu => _menu;
-
-        public int HeaderCount => _headers.Count;
 
         public View GetHeaderView(int index) => index >= 0 && index < _headers.Count ? _headers[index] : null;
 

@@ -7,18 +7,13 @@ using Android.Content.Res;
 namespace Android.Graphics
 {
     [Flags]
-    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+    public enum TypefaceStyle { Normal = 0, Bold = 1 }
 
     public struct Color
     {
         private readonly int _argb;
 
         public Color(int argb) { _argb = argb; }
-
-        public byte A => (byte)(_argb >> 24);
-        public byte R => (byte)(_argb >> 16);
-        public byte G => (byte)(_argb >> 8);
-        public byte B => (byte)_argb;
 
         public static Color Rgb(int red, int green, int blue)
             => new Color(unchecked((int)0xFF000000) | ((red & 0xFF) << 16) | ((green & 0xFF) << 8) | (blue & 0xFF));
@@ -44,10 +39,7 @@ namespace Android.Graphics
         /// <summary>Stand-in: the family or the asset path the font was made from.</summary>
         public string FamilyName { get; }
         public TypefaceStyle Style { get; }
-        public bool IsBold => (Style & TypefaceStyle.Bold) != 0;
-        public bool IsItalic => (Style & TypefaceStyle.Italic) != 0;
 
-        public static Typeface Default { get; } = new Typeface("sans-serif", TypefaceStyle.Normal);
         public static Typeface DefaultBold { get; } = new Typeface("sans-serif", TypefaceStyle.Bold);
 
         public static Typeface CreateFromAsset(AssetManager mgr, string path)

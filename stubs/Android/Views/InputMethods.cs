@@ -5,19 +5,16 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        ImeNull = 0,
         Unspecified = 0,
-        None = 1,
         Go = 2,
         Search = 3,
         Send = 4,
         Next = 5,
         Done = 6,
-        Previous = 7,
     }
 
     [Flags]
-    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    public enum HideSoftInputFlags { None = 0 }
 
     /// <summary>
     /// The soft keyboard service (Context.InputMethodService). The stand-in has no keyboard;

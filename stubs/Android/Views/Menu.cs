@@ -139,7 +139,6 @@ namespace AndroidStub
         public bool Checkable { get; set; }
         public Menu SubMenuItems { get; set; }
         public ISubMenu SubMenu => SubMenuItems;
-        public bool HasSubMenu => SubMenuItems != null;
 
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }

@@ -7,19 +7,13 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        Null = 0,
         ClassText = 1,
         ClassNumber = 2,
-        TextVariationEmailAddress = 32,
         TextVariationPassword = 128,
-        TextVariationVisiblePassword = 144,
     }
 
     public enum SpanTypes
     {
-        ExclusiveExclusive = 33,
-        ExclusiveInclusive = 34,
-        InclusiveExclusive = 17,
         InclusiveInclusive = 18,
     }
 

@@ -8,13 +8,13 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-    public enum ScrollbarStyles { InsideOverlay = 0, InsideInset = 0x01000000, OutsideOverlay = 0x02000000, OutsideInset = 0x03000000 }
+    public enum ScrollbarStyles { OutsideOverlay = 0x02000000 }
 
     [Flags]
-    public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
+    public enum StatusBarVisibility { Visible = 0 }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, Center = 17, Start = 8388611, End = 8388613 }
+    public enum GravityFlags { Left = 3 }
 
     public partial class View : Java.Lang.Object
     {
@@ -46,8 +46,6 @@ namespace Android.Views
 
         /// <summary>Null while the view is not attached to a window (the stand-in has no window tokens).</summary>
         public Android.OS.IBinder WindowToken => null;
-
-        public bool IsFocused => _focused;
 
         public event EventHandler Click;
 
@@ -157,7 +155,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)

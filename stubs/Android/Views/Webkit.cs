@@ -2,13 +2,12 @@
 // the back/forward history and the scripts it was given, and calls its clients' callbacks as Android does.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Android.Content;
 using Android.Views;
 
 namespace Android.Webkit
 {
-    public enum MixedContentHandling { AlwaysAllow = 0, NeverAllow = 1, CompatibilityMode = 2 }
+    public enum MixedContentHandling { NeverAllow = 1, CompatibilityMode = 2 }
 
     public interface IValueCallback
     {
@@ -19,7 +18,7 @@ namespace Android.Webkit
     {
         internal WebSettings() { }
 
-        public enum RenderPriority { Normal = 0, High = 1, Low = 2 }
+        public enum RenderPriority { Normal = 0, High = 1 }
 
         public bool JavaScriptCanOpenWindowsAutomatically { get; set; }
         public bool JavaScriptEnabled { get; set; }
@@ -44,16 +43,6 @@ namespace Android.Webkit
 
     public class WebResourceResponse : Java.Lang.Object
     {
-        public WebResourceResponse(string mimeType, string encoding, Stream data)
-        {
-            MimeType = mimeType;
-            Encoding = encoding;
-            Data = data;
-        }
-
-        public string MimeType { get; }
-        public string Encoding { get; }
-        public Stream Data { get; }
     }
 
     /// <summary>The answer to an HTTP auth request; the stand-in records it.</summary>
@@ -134,15 +123,13 @@ namespace Android.Webkit
         public static CookieManager Instance => TheInstance;
 
         public void SetAcceptCookie(bool accept) => _accept = accept;
-
-        public bool AcceptCookie() => _accept;
     }
 
     /// <summary>
     /// A web view without rendering. LoadUrl (the app's own loads) and Navigate (the page following a link,
     /// stand-in entry for the host) load a page: the history is updated and, posted to the UI thread as
     /// Android does, the client gets OnPageStarted, ShouldInterceptRequest and OnPageFinished.
-    /// "javascript:" URLs and EvaluateJavascript are recorded in EvaluatedJavascript and not navigated.
+    /// "javascript:" URLs are recorded in EvaluatedJavascript and not navigated.
     /// </summary>
     public class WebView : ViewGroup
     {
@@ -158,11 +145,7 @@ namespace Android.Webkit
         /// <summary>The current page's URL; null before the first load.</summary>
         public string Url { get; private set; }
 
-        /// <summary>Stand-in record: the back/forward list (current entry = HistoryIndex).</summary>
-        public IReadOnlyList<string> History => _history;
-        public int HistoryIndex => _index;
-
-        /// <summary>Stand-in record: the script of every "javascript:" load and EvaluateJavascript call, in order.</summary>
+        /// <summary>Stand-in record: the script of every "javascript:" load, in order.</summary>
         public List<string> EvaluatedJavascript { get; } = new List<string>();
 
         /// <summary>Stand-in record: every page load (URL) that reached the client, in order.</summary>
@@ -184,12 +167,6 @@ namespace Android.Webkit
             _history.Add(url);
             _index = _history.Count - 1;
             StartPage(url);
-        }
-
-        public void EvaluateJavascript(string script, IValueCallback resultCallback)
-        {
-            EvaluatedJavascript.Add(script);
-            if (resultCallback != null) AndroidStub.Device.Post(() => resultCallback.OnReceiveValue(null));
         }
 
         /// <summary>
@@ -262,7 +239,7 @@ namespace AndroidStub
 {
     using Android.Webkit;
 
-    /// <summary>Stand-in callback for WebView.ShowFileChooser / EvaluateJavascript: records every value received.</summary>
+    /// <summary>Stand-in callback for WebView.ShowFileChooser: records every value received.</summary>
     public class ValueCallback : IValueCallback
     {
         public List<Java.Lang.Object> Values { get; } = new List<Java.Lang.Object>();

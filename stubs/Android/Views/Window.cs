@@ -9,21 +9,13 @@ namespace Android.Views
     public enum WindowManagerFlags
     {
         Fullscreen = 0x400,
-        ForceNotFullscreen = 0x800,
-        TranslucentStatus = 0x04000000,
         TranslucentNavigation = 0x08000000,
     }
 
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateUnchanged = 1,
-        StateHidden = 2,
         StateAlwaysHidden = 3,
-        StateVisible = 4,
-        StateAlwaysVisible = 5,
-        AdjustResize = 16,
         AdjustPan = 32,
     }
 
@@ -72,21 +64,12 @@ namespace Android.Views
             LayoutInflater.From(Context).Inflate(layoutResID, decor, true);
         }
 
-        public void SetContentView(View view)
-        {
-            var decor = (ViewGroup)DecorView;
-            decor.RemoveAllViews();
-            if (view != null) decor.AddView(view);
-        }
-
         public View FindViewById(int id) => DecorView.FindViewById(id);
-
-        public T FindViewById<T>(int id) where T : View => DecorView.FindViewById<T>(id);
     }
 
-    public enum KeyEventActions { Down = 0, Up = 1, Multiple = 2 }
+    public enum KeyEventActions { Down = 0 }
 
-    public enum Keycode { Unknown = 0, Home = 3, Back = 4, Enter = 66, Menu = 82, Search = 84 }
+    public enum Keycode { Back = 4 }
 
     public class KeyEvent : Java.Lang.Object
     {
