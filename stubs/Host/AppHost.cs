@@ -1,5 +1,5 @@
 // The Android host: a stand-in doing Android's part for the app. It loads the app, creates its
-// [Application] class, starts the MainLauncher activity, carries out a user's actions (tap, type,
+// [Application] class, starts the MainLauncher activity, carries out a user's actions (tap, type, keyboard action key,
 // check, list row, menu, drawer, back, dialog answer, start, web view load, file choice, wait) and describes
 // what the screen shows after each. Used by Program (stdin/stdout) and by tests in process.
 using System;
@@ -86,14 +86,17 @@ namespace BraraNo.Host
         public void Tap(string id) => Act(() => View(id).PerformClick());
 
         /// <summary>Types into the field with that id name (an EditText, or the field inside a TextInputLayout); "-" = the top dialog's field without id.</summary>
-        public void Type(string id, string text) => Act(() =>
+        public void Type(string id, string text) => Act(() => Field(id).Text = text);
+
+        /// <summary>Presses the keyboard's action key (Next, Done …) in the field with that id name.</summary>
+        public void Enter(string id) => Act(() => { var field = Field(id); field.OnEditorAction(field.ImeOptions); });
+
+        EditText Field(string id)
         {
             var view = id == "-" ? TopDialog()?.ContentView ?? throw new HostException("no dialog is open") : View(id);
             var field = view as EditText ?? (view as ViewGroup != null ? Descendants(view).OfType<EditText>().FirstOrDefault() : null);
-            if (field == null)
-                throw new HostException($"'{id}' is no text field ({view.GetType().Name})");
-            field.Text = text;
-        });
+            return field ?? throw new HostException($"'{id}' is no text field ({view.GetType().Name})");
+        }
 
         public void Check(string id, bool on) => Act(() => Get<CompoundButton>(id).Checked = on);
 
@@ -271,6 +274,7 @@ namespace BraraNo.Host
                             Type(p[0], p.Length > 1 ? p[1] : "");
                             break;
                         }
+                    case "enter": Enter(Arg(0)); break;
                     case "check": Check(Arg(0), Arg(1).ToLowerInvariant() is "on" or "true" or "1"); break;
                     case "row": Row(Arg(0), int.Parse(Arg(1))); break;
                     case "menu": Menu(Arg(0)); break;
@@ -297,7 +301,7 @@ namespace BraraNo.Host
                     case "screen": Idle(); break;
                     case "quit": return null;
                     default:
-                        throw new HostException($"unknown action '{verb}' (tap, type, check, row, menu, drawer, back, answer, start, load, navigate, file, dialog, wait, screen, quit)");
+                        throw new HostException($"unknown action '{verb}' (tap, type, enter, check, row, menu, drawer, back, answer, start, load, navigate, file, dialog, wait, screen, quit)");
                 }
             }
             catch (HostException ex)

@@ -136,6 +136,7 @@ namespace BraraNo.Tests
             _host.StartActivity("ChooseCloudMaticType");
             _host.Type("txtName", "Haus");
             _host.Tap("btnCloudInstallation");
+            Until(() => Device.Top is CloudmaticCloudActivity);
             var id = Guid.Parse(Device.Top.Intent.GetStringExtra("SMARTHOME_CONFIGURATION_ID"));
             Assert.Contains("switchAutoLogin Switch \"\" [on]", _host.Screen());
             _host.Check("switchAutoLogin", false);
