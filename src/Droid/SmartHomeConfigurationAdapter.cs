@@ -20,7 +20,7 @@ namespace BraraNo.Droid
         public SmartHomeConfigurationAdapter(Context context, List<SmartHomeConfiguration> smartHomeConfigurations)
         {
             _context = context;
-            _smartHomeConfigurations = smartHomeConfigurations ?? new List<SmartHomeConfiguration>();
+            _smartHomeConfigurations = smartHomeConfigurations;
         }
 
         public override int Count

@@ -12,9 +12,9 @@ namespace BraraNo.Shared
     public class EasyBaseClass
     {
         /// <summary>
-        /// The name matches a property name or its CustomAttribute Member, ignoring case. The value
-        /// is converted to the property's type; an unknown name or a value that does not convert
-        /// throws.
+        /// The name matches a property name or its CustomAttribute Member, ignoring case. A value for
+        /// a text, bool, date or Guid property is converted to its type, other values are set as
+        /// they are; an unknown name or a value that does not fit throws.
         /// </summary>
         public object this[string name]
         {
@@ -36,12 +36,7 @@ namespace BraraNo.Shared
         private static object ConvertTo(Type type, object value)
         {
             if (type == typeof(string)) return EasyConvert.ToString(value);
-            if (type == typeof(int)) return EasyConvert.ToInt32(value);
-            if (type == typeof(int?)) return EasyConvert.ToInt32OrNull(value);
-            if (type == typeof(decimal)) return EasyConvert.ToDecimal(value);
-            if (type == typeof(decimal?)) return EasyConvert.ToDecimalOrNull(value);
             if (type == typeof(bool)) return EasyConvert.ToBool(value);
-            if (type == typeof(bool?)) return EasyConvert.ToBoolOrNull(value);
             if (type == typeof(DateTime)) return EasyConvert.ToDateTime(value);
             if (type == typeof(DateTime?))
             {
@@ -49,12 +44,10 @@ namespace BraraNo.Shared
                 var date = EasyConvert.ToDateTimeOrNull(value);
                 return date == DateTime.MinValue ? null : date;
             }
-            if (type == typeof(Guid?)) return EasyCrossHelper.VerifyGuid(value);
             if (type == typeof(Guid))
             {
                 return EasyCrossHelper.VerifyGuid(value) ?? throw new FormatException($"'{value}' ist keine Guid");
             }
-            if (type == typeof(double)) return (double)EasyConvert.ToDecimal(value);
             return value;
         }
     }

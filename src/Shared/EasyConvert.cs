@@ -34,11 +34,6 @@ namespace BraraNo.Shared
                 return token.ToString(Formatting.None);
             }
 
-            if (value is DBNull)
-            {
-                return null;
-            }
-
             return value;
         }
 
@@ -212,10 +207,6 @@ namespace BraraNo.Shared
             if (value is DateTime date)
             {
                 return date;
-            }
-            if (value is DateTimeOffset offset)
-            {
-                return offset.LocalDateTime;
             }
 
             var text = Text(value);

@@ -6,6 +6,5 @@ namespace BraraNo.Shared.BL
     public enum TypeOfUsage
     {
         CustomApp = 1,
-        Push = 4,
     }
 }

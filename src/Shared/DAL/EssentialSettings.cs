@@ -92,7 +92,7 @@ namespace BraraNo.Shared.DAL
         }
 
         // Start-package server (StartPackage.cs posts to its PackagesAPI.php); the default is the
-        // server StartPackage.cs names.
+        // server StartPackage.cs named.
         public static string StartPackageServerUrl
         {
             set { Preferences.Set($"{nameof(StartPackageServerUrl)}Key", value); }

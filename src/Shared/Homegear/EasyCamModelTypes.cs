@@ -12,13 +12,12 @@ namespace Homegear
             Unknown,
             Indoor,
             Dom,
-            Outdoor,
         }
 
         /// <summary>
-        /// "FC2501PA" is the indoor camera, "Hi3516a IP Camera" the outdoor camera, and any name
-        /// containing "Dom" (as in "Dome") a dome camera; case and surrounding spaces are ignored.
-        /// Everything else, including no name, is Unknown.
+        /// "FC2501PA" is the indoor camera and any name containing "Dom" (as in "Dome") a dome
+        /// camera; case and surrounding spaces are ignored. Everything else, including no name, is
+        /// Unknown.
         /// </summary>
         public static EasyCamModelType TypeByModel(string productName)
         {
@@ -26,10 +25,6 @@ namespace Homegear
             if (model.Equals("FC2501PA", StringComparison.OrdinalIgnoreCase))
             {
                 return EasyCamModelType.Indoor;
-            }
-            if (model.Equals("Hi3516a IP Camera", StringComparison.OrdinalIgnoreCase))
-            {
-                return EasyCamModelType.Outdoor;
             }
             if (model.IndexOf("Dom", StringComparison.OrdinalIgnoreCase) >= 0)
             {

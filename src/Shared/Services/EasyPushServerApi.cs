@@ -36,19 +36,9 @@ namespace BraraNo.Shared.Services
             }
         }
 
-        static HttpClient _httpClient;
+        static readonly HttpClient Client = new HttpClient(ServicePointConfiguration.CreateHandler()) { Timeout = TimeSpan.FromSeconds(15) };
 
-        static HttpClient Client
-        {
-            get
-            {
-                if (_httpClient == null)
-                    _httpClient = new HttpClient(ServicePointConfiguration.CreateHandler()) { Timeout = TimeSpan.FromSeconds(15) };
-                return _httpClient;
-            }
-        }
-
-        internal static string GetUrl(string path)
+        static string GetUrl(string path)
         {
             return EasyConvert.ToString(EssentialSettings.EasyServerUrl).TrimEnd('/') + "/" + path;
         }

@@ -34,7 +34,7 @@ namespace BraraNo.Shared.Services
         {
             return new HttpClientHandler
             {
-                ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => ValidateServerCertificate(request, certificate, chain, errors)
+                ServerCertificateCustomValidationCallback = ValidateServerCertificate
             };
         }
 
