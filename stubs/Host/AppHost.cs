@@ -53,7 +53,6 @@ namespace BraraNo.Host
             var applicationType = App.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             // As Android does: the managed object of the Java instance, then OnCreate before any activity.
             Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-            Device.Application = Application;
             Device.Run(() => Application.OnCreate());
 
             var launcher = App.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -94,7 +93,7 @@ namespace BraraNo.Host
         EditText Field(string id)
         {
             var view = id == "-" ? TopDialog()?.ContentView ?? throw new HostException("no dialog is open") : View(id);
-            var field = view as EditText ?? (view as ViewGroup != null ? Descendants(view).OfType<EditText>().FirstOrDefault() : null);
+            var field = view.SelfAndDescendants().OfType<EditText>().FirstOrDefault();
             return field ?? throw new HostException($"'{id}' is no text field ({view.GetType().Name})");
         }
 
@@ -130,7 +129,7 @@ namespace BraraNo.Host
         /// <summary>Chooses an item of the navigation drawer.</summary>
         public void Drawer(string id) => Act(() =>
         {
-            var navigation = Descendants(TopActivity().Window.DecorView).OfType<Google.Android.Material.Navigation.NavigationView>().FirstOrDefault()
+            var navigation = TopActivity().Window.DecorView.SelfAndDescendants().OfType<Google.Android.Material.Navigation.NavigationView>().FirstOrDefault()
                 ?? throw new HostException("no navigation drawer on this screen");
             if (!navigation.PerformItemSelected(ResourceId(id)))
                 throw new HostException($"no drawer item '{id}' is shown");
@@ -362,16 +361,7 @@ namespace BraraNo.Host
             View(name) as T ?? throw new HostException($"'{name}' is no {typeof(T).Name}");
 
         static WebView WebView() =>
-            Descendants(TopActivity().Window.DecorView).OfType<WebView>().FirstOrDefault() ?? throw new HostException("no web view on this screen");
-
-        static IEnumerable<View> Descendants(View view)
-        {
-            yield return view;
-            if (view is ViewGroup group)
-                for (int i = 0; i < group.ChildCount; i++)
-                    foreach (var child in Descendants(group.GetChildAt(i)))
-                        yield return child;
-        }
+            TopActivity().Window.DecorView.SelfAndDescendants().OfType<WebView>().FirstOrDefault() ?? throw new HostException("no web view on this screen");
 
         // ---------- the screen ----------
 
@@ -393,7 +383,7 @@ namespace BraraNo.Host
                 Describe(activity.ActionBar.CustomView, text, 1);
                 Describe(activity.Window.DecorView, text, 1);
                 // Scripts the app ran in its web view since the last screen.
-                var web = Descendants(activity.Window.DecorView).OfType<WebView>().FirstOrDefault();
+                var web = activity.Window.DecorView.SelfAndDescendants().OfType<WebView>().FirstOrDefault();
                 if (web != scriptsOf)
                     (scriptsOf, scriptsSeen) = (web, 0);
                 foreach (var script in web?.EvaluatedJavascript.Skip(scriptsSeen) ?? Enumerable.Empty<string>())

@@ -43,7 +43,6 @@ namespace Plugin.Permissions
         public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
 
         readonly object gate = new object();
-        readonly HashSet<string> deniedBefore = new HashSet<string>();
         TaskCompletionSource<Dictionary<Permission, PermissionStatus>> pending;
         Permission[] pendingPermissions;
 
@@ -53,23 +52,17 @@ namespace Plugin.Permissions
             _ => new string[0],
         };
 
-        static bool DeviceGrants(string name) =>
-            AndroidStub.Device.GrantAllPermissions || AndroidStub.Device.GrantedPermissions.Contains(name);
-
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
             var names = AndroidNames(permission);
             if (names.Length == 0)
                 return Task.FromResult(PermissionStatus.Unknown);
-            return Task.FromResult(names.All(DeviceGrants) ? PermissionStatus.Granted : PermissionStatus.Denied);
+            return Task.FromResult(names.All(AndroidStub.Device.IsGranted) ? PermissionStatus.Granted : PermissionStatus.Denied);
         }
 
         /// <summary>True once the user has turned the permission down before.</summary>
-        public Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission)
-        {
-            lock (gate)
-                return Task.FromResult(AndroidNames(permission).Any(deniedBefore.Contains));
-        }
+        public Task<bool> ShouldShowRequestPermissionRationaleAsync(Permission permission) =>
+            Task.FromResult(AndroidNames(permission).Any(AndroidStub.Device.WasDenied));
 
         public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
         {
@@ -84,7 +77,7 @@ namespace Plugin.Permissions
             }
             var task = pending.Task;
             // The system's permission prompt: the user answers as the device grants.
-            var grants = names.Select(n => DeviceGrants(n) ? PM.Permission.Granted : PM.Permission.Denied).ToArray();
+            var grants = names.Select(AndroidStub.Device.AskPermission).ToArray();
             AndroidStub.Device.Post(() => OnRequestPermissionsResult(RequestCode, names, grants));
             return task;
         }
@@ -97,13 +90,6 @@ namespace Plugin.Permissions
             {
                 if (requestCode != RequestCode || pending == null)
                     return;
-                for (int i = 0; i < permissions.Length && i < grantResults.Length; i++)
-                {
-                    if (grantResults[i] == PM.Permission.Granted)
-                        deniedBefore.Remove(permissions[i]);
-                    else
-                        deniedBefore.Add(permissions[i]);
-                }
                 foreach (var permission in pendingPermissions)
                 {
                     var names = AndroidNames(permission);

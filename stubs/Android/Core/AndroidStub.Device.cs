@@ -248,19 +248,33 @@ namespace AndroidStub
         public static readonly List<string> Toasts = new List<string>();
         public static readonly List<Android.App.Dialog> Dialogs = new List<Android.App.Dialog>();
         public static readonly List<Android.Content.Intent> ExternalIntents = new List<Android.Content.Intent>();
-        public static readonly List<string> Log = new List<string>();
         public static readonly List<Android.Content.PM.ShortcutInfo> Shortcuts = new List<Android.Content.PM.ShortcutInfo>();
-
-        internal static void Write(string line) { lock (Log) Log.Add(line); }
 
         // ---------- permissions ----------
         public static readonly HashSet<string> GrantedPermissions = new HashSet<string>();
         public static bool GrantAllPermissions = true;
-        internal static readonly HashSet<string> DeniedOnce = new HashSet<string>();
+        static readonly HashSet<string> deniedOnce = new HashSet<string>();
 
-        internal static bool IsGranted(string permission)
+        public static bool IsGranted(string permission)
         {
             lock (GrantedPermissions) return GrantAllPermissions || GrantedPermissions.Contains(permission);
+        }
+
+        /// <summary>The user's answer to the system's permission prompt: what the host grants; a denial is remembered.</summary>
+        public static Android.Content.PM.Permission AskPermission(string permission)
+        {
+            lock (GrantedPermissions)
+            {
+                if (IsGranted(permission)) return Android.Content.PM.Permission.Granted;
+                deniedOnce.Add(permission);
+                return Android.Content.PM.Permission.Denied;
+            }
+        }
+
+        /// <summary>True once the user has denied the permission before (and it is still not granted).</summary>
+        public static bool WasDenied(string permission)
+        {
+            lock (GrantedPermissions) return deniedOnce.Contains(permission) && !IsGranted(permission);
         }
 
         /// <summary>Finishes every activity, closes dialogs and clears the records (permissions back to "grant all").</summary>
@@ -276,10 +290,9 @@ namespace AndroidStub
             });
             lock (Toasts) Toasts.Clear();
             lock (ExternalIntents) ExternalIntents.Clear();
-            lock (Log) Log.Clear();
             lock (Shortcuts) Shortcuts.Clear();
             lock (Errors) Errors.Clear();
-            lock (GrantedPermissions) { GrantedPermissions.Clear(); GrantAllPermissions = true; DeniedOnce.Clear(); }
+            lock (GrantedPermissions) { GrantedPermissions.Clear(); GrantAllPermissions = true; deniedOnce.Clear(); }
         }
     }
 

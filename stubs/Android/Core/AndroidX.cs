@@ -67,11 +67,8 @@ namespace AndroidX.Core.App
         }
 
         /// <summary>True once the user has denied the permission before (and it is still not granted).</summary>
-        public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission)
-        {
-            lock (AndroidStub.Device.GrantedPermissions)
-                return AndroidStub.Device.DeniedOnce.Contains(permission) && !AndroidStub.Device.IsGranted(permission);
-        }
+        public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) =>
+            AndroidStub.Device.WasDenied(permission);
 
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
@@ -85,8 +82,8 @@ namespace AndroidX.Core.App
 
         public static NotificationManagerCompat From(Context context) => new NotificationManagerCompat();
 
-        /// <summary>There is no notification shade here; the call is recorded.</summary>
-        public void CancelAll() => AndroidStub.Device.Write("notifications cancelled");
+        /// <summary>There is no notification shade here: nothing to cancel.</summary>
+        public void CancelAll() { }
     }
 }
 

@@ -141,10 +141,7 @@ namespace Android.App
 
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            var results = permissions.Select(p => Device.IsGranted(p) ? Permission.Granted : Permission.Denied).ToArray();
-            lock (Device.GrantedPermissions)
-                foreach (var p in permissions.Where(p => !Device.IsGranted(p))) Device.DeniedOnce.Add(p);
-            Device.Write("permissions " + string.Join(",", permissions) + " -> " + string.Join(",", results));
+            var results = permissions.Select(Device.AskPermission).ToArray();
             Device.Post(() => { if (!IsDestroyed) OnRequestPermissionsResult(requestCode, permissions, results); });
         }
 
@@ -161,7 +158,6 @@ namespace Android.App
                     intent.ResultCaller = caller;
                     intent.ResultRequestCode = requestCode;
                 }
-                Device.Write("external " + intent);
                 lock (Device.ExternalIntents) Device.ExternalIntents.Add(intent);
                 return;
             }
@@ -177,7 +173,6 @@ namespace Android.App
             bool singleTop = intent.Flags.HasFlag(ActivityFlags.SingleTop) || attr?.LaunchMode == LaunchMode.SingleTop;
             var stack = Stack().Where(a => !a.IsFinishing).ToList();
             var top = stack.LastOrDefault();
-            Device.Write("start " + intent);
 
             if (intent.Flags.HasFlag(ActivityFlags.ClearTop))
             {

@@ -41,7 +41,6 @@ namespace Android.App
             if (IsShowing) return;
             IsShowing = true;
             lock (Device.Dialogs) Device.Dialogs.Add(this);
-            Device.Write("dialog " + this);
         }
 
         public virtual void Dismiss()

@@ -46,7 +46,6 @@ namespace Android.Content
 
         public virtual void SendBroadcast(Intent intent)
         {
-            AndroidStub.Device.Write("broadcast " + intent);
             lock (AndroidStub.Device.ExternalIntents) AndroidStub.Device.ExternalIntents.Add(intent);
         }
 
@@ -107,11 +106,7 @@ namespace Android.Content
         public Intent() { }
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
-        public Intent(Context packageContext, System.Type type)
-        {
-            TargetType = type;
-            Component = new ComponentName(packageContext?.PackageName ?? AndroidStub.Device.PackageName, type?.FullName);
-        }
+        public Intent(Context packageContext, System.Type type) => SetClass(packageContext, type);
 
         public string Action { get; private set; }
         public Android.Net.Uri Data { get; private set; }

@@ -2,6 +2,7 @@
 // only the members the app calls, plus what the console host needs.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Views;
@@ -107,9 +108,9 @@ namespace Google.Android.Material.Navigation
         internal override void OnInflate(XElement el, LayoutInflater inflater)
         {
             base.OnInflate(el, inflater);
-            var header = AndroidStub.Xml.RefName(AndroidStub.Xml.AppAttr(el, "headerLayout"), "layout");
+            var header = AndroidStub.Xml.RefName(AndroidStub.Xml.Attr(el, "headerLayout"), "layout");
             if (header != 0) InflateHeaderView(header);
-            var menu = AndroidStub.Xml.RefName(AndroidStub.Xml.AppAttr(el, "menu"), "menu");
+            var menu = AndroidStub.Xml.RefName(AndroidStub.Xml.Attr(el, "menu"), "menu");
             if (menu != 0) InflateMenu(menu);
         }
 
@@ -138,7 +139,7 @@ namespace Google.Android.Material.TextField
         }
 
         /// <summary>The EditText inside (null until one is added).</summary>
-        public EditText EditText => FindEditText(this);
+        public EditText EditText => SelfAndDescendants().OfType<EditText>().FirstOrDefault();
 
         public string Hint { get; set; }
         public global::Android.Graphics.Typeface Typeface { get; set; }
@@ -146,17 +147,6 @@ namespace Google.Android.Material.TextField
 
         /// <summary>The error shown below the field; "" or null clears it.</summary>
         public string Error { get; set; }
-
-        private static EditText FindEditText(ViewGroup group)
-        {
-            for (int i = 0; i < group.ChildCount; i++)
-            {
-                var child = group.GetChildAt(i);
-                if (child is EditText e) return e;
-                if (child is ViewGroup g && FindEditText(g) is EditText inner) return inner;
-            }
-            return null;
-        }
 
         public override void AddView(View child, int index)
         {

@@ -16,20 +16,11 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum HideSoftInputFlags { None = 0 }
 
-    /// <summary>
-    /// The soft keyboard service (Context.InputMethodService). The stand-in has no keyboard;
-    /// it remembers whether code asked to hide it.
-    /// </summary>
+    /// <summary>The soft keyboard service (Context.InputMethodService). The stand-in has no keyboard.</summary>
     public class InputMethodManager : Java.Lang.Object
     {
-        /// <summary>Number of HideSoftInputFromWindow calls (stand-in record).</summary>
-        public int HideRequests { get; private set; }
-
         /// <summary>False when the token is null (view not attached to a window), as on Android.</summary>
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
-        {
-            HideRequests++;
-            return windowToken != null;
-        }
+            => windowToken != null;
     }
 }

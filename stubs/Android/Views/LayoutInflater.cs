@@ -212,9 +212,6 @@ namespace AndroidStub
         public static string Attr(XElement el, string name)
             => el.Attribute(AndroidNs + name)?.Value ?? el.Attribute(AppNs + name)?.Value;
 
-        public static string AppAttr(XElement el, string name)
-            => el.Attribute(AppNs + name)?.Value ?? el.Attribute(AndroidNs + name)?.Value;
-
         /// <summary>The resource id of "@kind/name" ("@+id/name" too); 0 if absent or unknown.</summary>
         public static int RefName(string value, string kind)
         {

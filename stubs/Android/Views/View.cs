@@ -96,6 +96,16 @@ namespace Android.Views
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         protected internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
+
+        /// <summary>Stand-in: this view and every view below it, depth first (for the host and the stand-in's searches).</summary>
+        public IEnumerable<View> SelfAndDescendants()
+        {
+            yield return this;
+            if (this is ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    foreach (var view in group.GetChildAt(i).SelfAndDescendants())
+                        yield return view;
+        }
     }
 
     public partial class ViewGroup : View

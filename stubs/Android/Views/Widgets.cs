@@ -1,7 +1,7 @@
 // Stand-in for the Android platform (Mono.Android): Android.Widget (text views, buttons, images, layouts,
 // list views with adapters, toasts). Only the members the app calls, plus what the console host needs.
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Text;
@@ -75,19 +75,11 @@ namespace Android.Widget
 
         private View NextTextField()
         {
-            var all = new List<EditText>();
-            Collect(RootView, all);
+            var all = RootView.SelfAndDescendants().OfType<EditText>().ToList();
             var at = all.IndexOf(this as EditText);
             for (int i = at + 1; i < all.Count; i++)
                 if (all[i].Visibility == ViewStates.Visible && all[i].Enabled) return all[i];
             return null;
-        }
-
-        private static void Collect(View v, List<EditText> into)
-        {
-            if (v is EditText e) into.Add(e);
-            if (v is ViewGroup g)
-                for (int i = 0; i < g.ChildCount; i++) Collect(g.GetChildAt(i), into);
         }
 
         internal override void OnInflate(XElement el, LayoutInflater inflater)
@@ -376,7 +368,6 @@ namespace Android.Widget
         public void Show()
         {
             lock (AndroidStub.Device.Toasts) AndroidStub.Device.Toasts.Add(Text);
-            AndroidStub.Device.Write("toast " + Text);
         }
     }
 }
