@@ -1,5 +1,6 @@
-// The Android host (a stand-in doing Android's part): `BraraNo.Host [dataDir]` starts the app and
-// reads a user's actions from standard input, one a line, printing the screen after each.
+// The Android host (a stand-in doing Android's part): `BraraNo.Host [dataDir] [wifiName]` starts the
+// app on a device connected to that Wi-Fi (none when left out) and reads a user's actions from
+// standard input, one a line, printing the screen after each.
 using System;
 using System.IO;
 
@@ -10,6 +11,7 @@ namespace BraraNo.Host
         public static int Main(string[] args)
         {
             var dataDir = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "host-data");
+            AndroidStub.Device.WifiName = args.Length > 1 ? args[1] : null;
             var host = new AppHost();
             host.Start(dataDir);
             Console.Write(host.Screen());
