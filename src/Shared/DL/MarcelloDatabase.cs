@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.BL.Contracts;
+using BraraNo.Shared.DAL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -151,16 +152,17 @@ namespace BraraNo.Shared.DL
         #region Backup
 
         /// <summary>
-        /// Copies the store once into the backup folder, before the database is upgraded. An
-        /// existing backup is kept. Settings.DatabaseBackuped marks that this has been done.
+        /// Writes the store once into the backup folder, before the database is upgraded: one text
+        /// file per entity type, each item as JSON followed by the type's Limiter. An existing
+        /// backup is kept. Settings.DatabaseBackuped marks that this has been done.
         /// </summary>
         public static Task BackupData()
         {
             return Task.Run(() =>
             {
                 var db = Instance;
-                var settings = db.GetItems<Settings>().FirstOrDefault();
-                if (settings == null || settings.DatabaseBackuped)
+                var settings = SettingsRepository.Get(false);
+                if (settings.DatabaseBackuped)
                 {
                     return;
                 }
@@ -172,31 +174,33 @@ namespace BraraNo.Shared.DL
                     {
                         var tempFolder = backupFolder + ".tmp";
                         Directory.CreateDirectory(tempFolder);
-                        foreach (var file in Directory.GetFiles(db._folder, "*.json"))
+                        foreach (var type in Directory.GetFiles(db._folder, "*.json").Select(TypeOfFile).Where(t => t != null))
                         {
-                            File.Copy(file, Path.Combine(tempFolder, Path.GetFileName(file)), true);
+                            var items = db.Collection(type).Properties().Select(p => p.Value.ToString(Formatting.Indented) + Environment.NewLine + LimiterOf(type) + Environment.NewLine);
+                            File.WriteAllText(Path.Combine(tempFolder, type.FullName + ".txt"), string.Concat(items));
                         }
                         Directory.Move(tempFolder, backupFolder);
                     }
                 }
 
                 settings.DatabaseBackuped = true;
-                db.SaveItem(settings);
+                SettingsRepository.Save(settings);
             });
         }
 
         /// <summary>
         /// Once after an upgrade, brings back every item of the backup that the store lacks. The
-        /// settings in the store stay as they are. Settings.DatabaseUpgraded marks that this has
-        /// been done.
+        /// store keeps one Settings record: when it lacks the backup's, that one takes the place of
+        /// the settings the upgraded store began with. Settings.DatabaseUpgraded marks that this
+        /// has been done.
         /// </summary>
         public static Task RestoreAfterDatabaseUpgradeIfNeeded()
         {
             return Task.Run(() =>
             {
                 var db = Instance;
-                var settings = db.GetItems<Settings>().FirstOrDefault();
-                if (settings == null || settings.DatabaseUpgraded)
+                var settings = SettingsRepository.Get(false);
+                if (settings.DatabaseUpgraded)
                 {
                     return;
                 }
@@ -204,38 +208,55 @@ namespace BraraNo.Shared.DL
                 lock (_lock)
                 {
                     var backupFolder = Path.Combine(DataFolder, BackupFolderName);
-                    if (Directory.Exists(backupFolder))
+                    var files = Directory.Exists(backupFolder) ? Directory.GetFiles(backupFolder, "*.txt") : new string[0];
+                    foreach (var type in files.Select(TypeOfFile).Where(t => t != null))
                     {
-                        foreach (var file in Directory.GetFiles(backupFolder, "*.json"))
+                        var collection = db.Collection(type);
+                        var changed = false;
+                        var text = File.ReadAllText(Path.Combine(backupFolder, type.FullName + ".txt"));
+                        foreach (var part in text.Split(LimiterOf(type)).Where(p => !string.IsNullOrWhiteSpace(p)))
                         {
-                            var type = typeof(MarcelloDatabase).Assembly.GetType(Path.GetFileNameWithoutExtension(file));
-                            if (type == null || type == typeof(Settings))
+                            var item = JObject.Parse(part);
+                            var key = KeyOf((string)item["ID"]);
+                            if (key == null || collection[key] != null)
                             {
                                 continue;
                             }
 
-                            var collection = db.Collection(type);
-                            var changed = false;
-                            foreach (var property in JObject.Parse(File.ReadAllText(file)).Properties())
+                            if (type == typeof(Settings))
                             {
-                                if (collection[property.Name] == null)
-                                {
-                                    collection[property.Name] = property.Value;
-                                    changed = true;
-                                }
+                                collection.RemoveAll();
+                                settings = item.ToObject<Settings>(_reader);
+                                settings.DatabaseBackuped = true;
                             }
+                            collection[key] = item;
+                            changed = true;
+                        }
 
-                            if (changed)
-                            {
-                                db.Write(type, collection);
-                            }
+                        if (changed)
+                        {
+                            db.Write(type, collection);
                         }
                     }
                 }
 
                 settings.DatabaseUpgraded = true;
-                db.SaveItem(settings);
+                SettingsRepository.Save(settings);
             });
+        }
+
+        private static Type TypeOfFile(string file)
+        {
+            return typeof(MarcelloDatabase).Assembly.GetType(Path.GetFileNameWithoutExtension(file));
+        }
+
+        /// <summary>
+        /// The entity's Limiter, such as "EASY==SETTINGS==EASY"; a type without one gets its name
+        /// in that form.
+        /// </summary>
+        private static string LimiterOf(Type type)
+        {
+            return type.GetField("Limiter")?.GetValue(null) as string ?? $"EASY=={type.Name.ToUpperInvariant()}==EASY";
         }
 
         #endregion
