@@ -209,12 +209,17 @@ namespace BraraNo.Shared.DL
                 {
                     var backupFolder = Path.Combine(DataFolder, BackupFolderName);
                     var files = Directory.Exists(backupFolder) ? Directory.GetFiles(backupFolder, "*.txt") : new string[0];
-                    foreach (var type in files.Select(TypeOfFile).Where(t => t != null))
+                    foreach (var file in files)
                     {
+                        var type = TypeOfFile(file);
+                        if (type == null)
+                        {
+                            continue;
+                        }
+
                         var collection = db.Collection(type);
                         var changed = false;
-                        var text = File.ReadAllText(Path.Combine(backupFolder, type.FullName + ".txt"));
-                        foreach (var part in text.Split(LimiterOf(type)).Where(p => !string.IsNullOrWhiteSpace(p)))
+                        foreach (var part in File.ReadAllText(file).Split(LimiterOf(type)).Where(p => !string.IsNullOrWhiteSpace(p)))
                         {
                             var item = JObject.Parse(part);
                             var key = KeyOf((string)item["ID"]);
