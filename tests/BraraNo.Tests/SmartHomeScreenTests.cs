@@ -205,6 +205,35 @@ namespace BraraNo.Tests
         }
 
         [Fact]
+        public void Fullscreen_after_switching_the_configuration_and_developer_mode_keeps_both_across_a_restart()
+        {
+            Start();
+            _host.Drawer("nav_configurations");
+            Until(() => Device.Run(() => Device.Dialogs.Count == 0), 100);
+            _host.Menu("action_setting_smarthomeconfigurations_add");
+            _host.Type("txtName", "Ferienhaus");
+            _host.Tap("btnCloudInstallation");
+            _host.Type("txtCloudMaticId", "1002");
+            _host.Type("txtCloudMaticUsername", "bernd");
+            _host.Type("txtCloudMaticPassword", "regen17");
+            _host.Check("checkBoxPrivacy", true);
+            _host.Tap("btnSave");
+            const string Ferienhaus = "https://1002.cloud-service.example/cmsh/v2/index.html";
+            Until(() => _host.Screen().Contains($"url=\"{Ferienhaus}\""));
+            var logo = Device.Run(() => Device.Top.FindViewById(BraraNo.Droid.Resource.Id.main_logo));
+            for (int i = 0; i < 20; i++)
+                Device.Run(() => logo.PerformClick());
+            AppHost.Idle();
+
+            _host.Tap("fab");
+            Restart();
+            _host.Wait(400);
+            Assert.Contains($"url=\"{Ferienhaus}\"", _host.Screen());
+            Assert.Contains("(fullscreen)", _host.Screen());
+            Assert.True(SettingsRepository.Get(false).Developer);
+        }
+
+        [Fact]
         public void Back_walks_the_web_history_until_the_index_page()
         {
             Start();

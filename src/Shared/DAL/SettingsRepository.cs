@@ -7,8 +7,9 @@ namespace BraraNo.Shared.DAL
 {
     /// <summary>
     /// Stores the one Settings record. Get creates and stores it on first use, so it never returns
-    /// null. The record read last is kept: Get() hands out that same object, Get(false) reads it
-    /// again from the database.
+    /// null. One object is kept per open store: Get() hands it out, Get(false) reads the record
+    /// again from the database into it, and Save brings another object's values into it, so every
+    /// screen that holds it sees the current record.
     /// </summary>
     public class SettingsRepository
     {
@@ -37,9 +38,7 @@ namespace BraraNo.Shared.DAL
                     db.SaveItem(settings);
                 }
 
-                _cached = settings;
-                _cachedFrom = db;
-                return settings;
+                return Keep(settings, db);
             }
         }
 
@@ -54,9 +53,26 @@ namespace BraraNo.Shared.DAL
             {
                 var db = MarcelloDatabase.Instance;
                 db.SaveItem(settings);
+                Keep(settings, db);
+            }
+        }
+
+        private static Settings Keep(Settings settings, MarcelloDatabase db)
+        {
+            if (_cached == null || _cachedFrom != db)
+            {
                 _cached = settings;
                 _cachedFrom = db;
             }
+            else if (settings != _cached)
+            {
+                foreach (var property in typeof(Settings).GetProperties().Where(p => p.CanWrite && p.GetIndexParameters().Length == 0))
+                {
+                    property.SetValue(_cached, property.GetValue(settings));
+                }
+            }
+
+            return _cached;
         }
 
         public static Task SaveAsync(Settings settings)
