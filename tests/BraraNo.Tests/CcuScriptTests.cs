@@ -41,8 +41,7 @@ namespace BraraNo.Tests
         public async Task ProgramsAndLookupsAreAnsweredFromTheUnit()
         {
             Assert.Equal(1401, await Program.GetProgramIdByNameAsync(_ccu, "Licht Flur aus"));
-            var unknown = await Assert.ThrowsAsync<Exception>(() => Program.GetProgramIdByNameAsync(_ccu, "Gibt es nicht"));
-            Assert.Equal("Fehler in GetProgramIdByNameAsync!", unknown.Message);
+            Assert.Equal(0, await Program.GetProgramIdByNameAsync(_ccu, "Gibt es nicht"));
 
             // The same channel name on the central's own BidCoS-RF device (listed last) is skipped.
             Assert.Equal(1201, await Program.GetChannelIdByNameAsync(_ccu, "Licht Flur"));
@@ -53,7 +52,7 @@ namespace BraraNo.Tests
             // Unerasable programs stay.
             Assert.True(await Program.ProgramDeleteByNameAsync(_ccu, "Licht Flur aus"));
             Assert.True(await Program.ProgramDeleteByNameAsync(_ccu, "Reboot"));
-            await Assert.ThrowsAsync<Exception>(() => Program.GetProgramIdByNameAsync(_ccu, "Licht Flur aus"));
+            Assert.Equal(0, await Program.GetProgramIdByNameAsync(_ccu, "Licht Flur aus"));
             Assert.Equal(1403, await Program.GetProgramIdByNameAsync(_ccu, "Reboot"));
         }
 
@@ -110,7 +109,7 @@ namespace BraraNo.Tests
         }
 
         [Fact]
-        public async Task ReadyOnlyWhileTheUnitAnswers()
+        public async Task ReadyAndLookupsOnlyWhileTheUnitAnswers()
         {
             Assert.True(_ccu.CheckIfCcuReady());
             Assert.True(_ccu.IsCcuReady);
@@ -119,6 +118,8 @@ namespace BraraNo.Tests
             Assert.False(await _ccu.CheckIfCcuReadyAsync());
             Assert.False(_ccu.IsCcuReady);
             Assert.False(_ccu.CheckIfReachable());
+            var unreachable = await Assert.ThrowsAsync<Exception>(() => Program.GetProgramIdByNameAsync(_ccu, "Reboot"));
+            Assert.Equal("Fehler in GetProgramIdByNameAsync!", unreachable.Message);
         }
 
         [Fact]

@@ -100,10 +100,11 @@ namespace BraraNo.Tests
             var script = new StartPackageScript
             {
                 Text = "a=<<%CURRENTDEVICE.ADDRESS%>>;b=<<%5.DEVICE.NAME%>>;c=<<%5.DEVICE.1.SENSORDP.STATE%>>;d=<<%PUSHAPIKEY%>>;e=<<%Anwesenheit.SYSVAR%>>;"
-                    + "f=<<%9.DEVICE.NAME%>>;g=<<%5.DEVICE.2.SENSORDP.STATE%>>;\\n\n"
+                    + "f=<<%9.DEVICE.NAME%>>;g=<<%5.DEVICE.2.SENSORDP.STATE%>>;h=<<%5.DEVICE.1.CHANNELID%>>;i=<<%5.DEVICE.2.CHANNELID%>>;j=<<%Unbekannt.SYSVAR%>>;\\n\n"
             };
 
-            Assert.Equal("a=NEQ7654321;b=Schaltaktor Flur;c=1202;d=GCM-4711;e=951;f=<<%9.DEVICE.NAME%>>;g=<<%5.DEVICE.2.SENSORDP.STATE%>>;",
+            // A name the unit doesn't hold looks up as 0: CHANNELID and SYSVAR write it, SENSORDP stays.
+            Assert.Equal("a=NEQ7654321;b=Schaltaktor Flur;c=1202;d=GCM-4711;e=951;f=<<%9.DEVICE.NAME%>>;g=<<%5.DEVICE.2.SENSORDP.STATE%>>;h=1201;i=0;j=0;",
                 script.GetReplacedScriptString());
         }
 

@@ -106,18 +106,18 @@ namespace HomeMatic.Remoting
         }
 
         /// <summary>
-        /// A variable the answer does not hold, or that the script never gave a value, throws a
-        /// KeyNotFoundException.
+        /// A variable the script declared without giving it a value reads as ""; one the answer
+        /// does not hold throws a KeyNotFoundException.
         /// </summary>
         public string this[string variableName]
         {
             get
             {
-                if (_variables.TryGetValue(variableName, out var value) && value.Length > 0)
+                if (_variables.TryGetValue(variableName, out var value))
                 {
                     return value;
                 }
-                throw new KeyNotFoundException($"Skriptvariable '{variableName}' ohne Wert.");
+                throw new KeyNotFoundException($"Skriptvariable '{variableName}' fehlt in der Antwort.");
             }
         }
     }
