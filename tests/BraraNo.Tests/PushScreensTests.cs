@@ -74,7 +74,7 @@ namespace BraraNo.Tests
             _host.Do("check checkBoxPrivacy on");
             _host.Do("tap buttonSaveChanges");
 
-            WaitFor(Shows<PushMessagesActivity>);
+            WaitFor(() => Shows<PushMessagesActivity>() && Device.Run(() => Device.Dialogs.Count == 0));
             Assert.True(Toasted("Erfolgreich am Push-Server registriert."));
             Assert.Contains("Keine Push-Nachrichten vorhanden", _host.Screen());
             var tag = EssentialSettings.DeviceUniqueTag;
@@ -93,7 +93,7 @@ namespace BraraNo.Tests
         public async Task Messages_are_listed_newest_first_after_a_resume_and_fetch_errors_are_shown()
         {
             Start(storedAccount: true);
-            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer && Device.Run(() => Device.Dialogs.Count == 0));
             Assert.Equal(0, await PushSendAsync(_url, "{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Rauch\",\"message\":\"Rauch erkannt\"}"));
             Assert.Equal(0, await PushSendAsync(_url, "{\"cloudMaticId\":1001,\"username\":\"anna\",\"password\":\"sonne42\",\"title\":\"Fenster\",\"message\":\"Fenster offen\"}"));
 
@@ -116,7 +116,7 @@ namespace BraraNo.Tests
         public async Task Push_off_and_save_unregisters_at_the_server()
         {
             Start(storedAccount: true);
-            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer && Device.Run(() => Device.Dialogs.Count == 0));
             var tag = EssentialSettings.DeviceUniqueTag;
             _host.Do("menu action_settings");
             Assert.Contains("labelPushAccountCode TextView \"-\"", _host.Do("check switchPushMessage off"));
@@ -155,7 +155,7 @@ namespace BraraNo.Tests
         {
             Start(new EasyPushData { CloudMaticId = 1002, CloudMaticUsername = "bernd", CloudMaticPassword = "regen17", PushMessagesActivated = true, GroupPushMessages = true, DeviceUniqueTag = "GCM-OLD-TAG-1" });
 
-            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer);
+            WaitFor(() => Shows<PushMessagesActivity>() && EssentialSettings.IsRegisterDataAlreadySentToEasyServer && Device.Run(() => Device.Dialogs.Count == 0));
             Assert.IsType<ChooseUsageActivity>(Device.Activities[Device.Activities.Count - 2]);
             Assert.Equal(1002, EssentialSettings.CloudMaticId);
             Assert.Equal("bernd", EssentialSettings.CloudMaticUsername);

@@ -76,20 +76,18 @@ namespace BraraNo.Tests
             Top<ChooseCloudMaticType>();
             _host.Type("txtName", "Haus");
             _host.Tap("btnCloudInstallation");
-            Top<CloudmaticCloudActivity>();
+            Until(() => Device.Top is CloudmaticCloudActivity);
             _host.Menu("home");
             _host.Menu("home");
 
             Top<SmartHomeConfigurationsActivity>();
-            var screen = _host.Screen();
-            Assert.Contains("labelSmartHomeConfigurationName TextView \"Haus\"", screen);
-            Assert.DoesNotContain("-- dialog", screen);
+            Until(() => _host.Screen().Contains("labelSmartHomeConfigurationName TextView \"Haus\"") && !_host.Screen().Contains("-- dialog"));
             _host.Row(ListId, 0);
             Until(() => _host.Screen().Contains("TextInputEditText \"Haus\""));
             _host.Menu("home");
 
             _host.Menu("action_setting_smarthomeconfigurations_add");
-            Assert.Contains("TextInputEditText \"Neue Konfiguration\"", _host.Screen());
+            Until(() => _host.Screen().Contains("TextInputEditText \"Neue Konfiguration\""));
             _host.Menu("home");
             _host.Menu("home");
             Top<ChooseUsageActivity>();

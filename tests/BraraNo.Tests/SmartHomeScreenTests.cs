@@ -213,6 +213,7 @@ namespace BraraNo.Tests
             _host.Menu("action_setting_smarthomeconfigurations_add");
             _host.Type("txtName", "Ferienhaus");
             _host.Tap("btnCloudInstallation");
+            Until(() => Device.Top is CloudmaticCloudActivity);
             _host.Type("txtCloudMaticId", "1002");
             _host.Type("txtCloudMaticUsername", "bernd");
             _host.Type("txtCloudMaticPassword", "regen17");
