@@ -183,7 +183,7 @@ namespace BraraNo.Droid
                     intent.PutExtra("TITLE", "EASY Hilfe");
                     // The PDF is opened through the Google Docs viewer inside EasyHelpActivity
                     // rather than downloaded.
-                    intent.PutExtra("URL_TO_LOAD", "https://docs.google.com/viewerng/viewer?url=" + url);
+                    intent.PutExtra("URL_TO_LOAD", "https://docs.google.com/viewerng/viewer?url=" + System.Uri.EscapeDataString(url));
                     StartActivity(intent);
                     OverridePendingTransition(BraraNo.Droid.Resource.Animation.open_next, BraraNo.Droid.Resource.Animation.open_main);
                 };
@@ -219,7 +219,7 @@ namespace BraraNo.Droid
                             // download overwrites the previous file.
                             var saveFolder = System.IO.Path.Combine(externalStorageState, "inventory.csv");
 
-                            var httpClient = new HttpClient(new NativeMessageHandler());
+                            using var httpClient = new HttpClient(new NativeMessageHandler());
                             var source = await httpClient.GetStringAsync(url);
                             System.IO.File.WriteAllText(saveFolder, source, System.Text.Encoding.UTF8);
 
@@ -263,8 +263,8 @@ namespace BraraNo.Droid
         }
 
         /// <summary>
-        /// The button is set up once. Its click handler keeps the Settings object read on that
-        /// first call, and the icon is refreshed on every call.
+        /// The button is set up once. Its click handler reads the current settings on each tap,
+        /// and the icon is refreshed on every call.
         /// </summary>
         private void redrawFab()
         {
@@ -279,7 +279,7 @@ namespace BraraNo.Droid
                     _fab.SetColorPressedResId(Resource.Color.colorPrimary);
                     _fab.Alpha = 0.8f;
                     _fab.Click += (sender, e) => {
-                        SettingsRepository.Save(settings);
+                        settings = SettingsRepository.Get();
                         // Toggled, applied and saved so OnStart restores the same mode next time.
                         settings.SmartHomeFullScreen = !settings.SmartHomeFullScreen;
                         setFullScreen(settings.SmartHomeFullScreen);
@@ -506,7 +506,7 @@ namespace BraraNo.Droid
             // does nothing.
             if (e.KeyCode == Keycode.Back)
             {                
-                if (!_webViewUrl.Url.EndsWith("/index.html")) {
+                if (!(_webViewUrl.Url ?? "").EndsWith("/index.html")) {
                     if (_webViewUrl.CanGoBack()) {
                         _webViewUrl.GoBack();
                     }
@@ -546,21 +546,28 @@ namespace BraraNo.Droid
                             // doingJob keeps a second URL lookup from starting while one is
                             // running.
                             if(!doingJob)
-                            Task.Run(async () =>
                             {
                                 doingJob = true;
-                                var urlToLoad = await SmartHomeConfiguration.DetermineUrlAsync(true);
+                                Task.Run(async () =>
+                                {
+                                    try
+                                    {
+                                        var urlToLoad = await SmartHomeConfiguration.DetermineUrlAsync(true);
 
-                                await EasyCrossHelper.BeginInvokeOnMainThreadAsync(() => {
-                                    // loadUrl may skip loading when no reload flag is set; Reload
-                                    // then refreshes whatever page is current.
-                                    loadUrl(urlToLoad);
-                                    _webViewUrl.Reload();
-                                    return true;
+                                        await EasyCrossHelper.BeginInvokeOnMainThreadAsync(() => {
+                                            // loadUrl may skip loading when no reload flag is set; Reload
+                                            // then refreshes whatever page is current.
+                                            loadUrl(urlToLoad);
+                                            _webViewUrl.Reload();
+                                            return true;
+                                        });
+                                    }
+                                    finally
+                                    {
+                                        doingJob = false;
+                                    }
                                 });
-
-                                doingJob = false;
-                            });
+                            }
                         } else {
                             // Without a local connection the current page is reloaded as it is.
                             _webViewUrl.Reload();

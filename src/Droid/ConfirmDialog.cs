@@ -10,8 +10,6 @@ namespace BraraNo.Droid
 	{
 	    static ConfirmDialog instance;
 
-	    TaskCompletionSource<Boolean> dialogCompletionSourceTask;
-
 	    private ConfirmDialog()
 	    {
 	            
@@ -29,7 +27,8 @@ namespace BraraNo.Droid
         {
 		    return await Task.Run(async () => 
 		    {
-		        dialogCompletionSourceTask = new TaskCompletionSource<bool>();
+		        // Each call answers through its own source, so a second dialog does not take over the first.
+		        var dialogCompletionSourceTask = new TaskCompletionSource<bool>();
 
 		        await EasyCrossHelper.BeginInvokeOnMainThreadAsync(delegate
 		        {
@@ -49,6 +48,8 @@ namespace BraraNo.Droid
 			        }
 
 			        AlertDialog dialog = builder.Create();
+			        // Back or a touch outside cancels the dialog: that answers as the cancel button.
+			        dialog.CancelEvent += delegate { dialogCompletionSourceTask.TrySetResult(false); };
 			        dialog.Show();
 
 			        return true;

@@ -8,7 +8,7 @@ namespace BraraNo.Droid
 {
 	public class CustomTypefaceSpan : TypefaceSpan
 	{
-		private static Typeface newType;
+		private Typeface newType;
 
 		public CustomTypefaceSpan(string family, Typeface type) : base(family)
 		{

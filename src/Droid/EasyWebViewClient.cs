@@ -58,6 +58,10 @@ namespace BraraNo.Droid
             {
                 handler.Proceed(activity.SmartHomeConfiguration.Local.Username, activity.SmartHomeConfiguration.Local.Password);
             }
+            else
+            {
+                base.OnReceivedHttpAuthRequest(view, handler, host, realm);
+            }
         }
 
 
@@ -89,49 +93,14 @@ namespace BraraNo.Droid
 					break;
 			}
 
-			message += " Möchten Sie trotzdem fortfahren?";
+			// A certificate that is neither trusted nor pinned may belong to an intercepted
+			// connection: the page is not loaded, the user is told why.
+			message += " Die Seite wird nicht geladen.";
+			handler.Cancel();
 
             EasyCrossHelper.BeginInvokeOnMainThreadAsync(() =>
             {
-	            try
-	            {
-		            Acr.UserDialogs.UserDialogs.Instance.Confirm(new Acr.UserDialogs.ConfirmConfig()
-		            {
-			            Message = message,
-			            OkText = "Ja",
-			            CancelText = "Nein",
-			            Title = "SSL-Fehler",
-			            OnAction = delegate(bool obj)
-			            {
-				            try
-				            {
-					            if (obj)
-					            {
-						            handler.Proceed();
-					            }
-					            else
-					            {
-						            handler.Cancel();
-					            }
-				            }
-				            catch (Exception e)
-				            {
-				            }
-					    }
-             
-            });
-	            }
-	            catch (Exception e)
-	            {
-		            try
-		            {
-			            handler.Cancel();
-		            }
-		            catch (Exception exception)
-		            {
-		            }
-				}
-
+	            Acr.UserDialogs.UserDialogs.Instance.Alert(message, "SSL-Fehler", "OK");
 	            return true;
             });
 		}
@@ -222,7 +191,7 @@ namespace BraraNo.Droid
                 }
                 catch(Exception e)
                 {
-                    
+                    Acr.UserDialogs.UserDialogs.Instance.Alert("Fehler beim Laden der Seite: " + e.Message);
                 }
         
                 return;
@@ -262,7 +231,7 @@ namespace BraraNo.Droid
 						password = activity.SmartHomeConfiguration.Local.Password;
 					}
 
-					password = password.Replace("\\", "\\\\").Replace("'", "\\'");
+					password = password?.Replace("\\", "\\\\").Replace("'", "\\'");
 					username = username?.Replace("\\", "\\\\").Replace("'", "\\'");
 
 					view.LoadUrl("javascript: (function() {document.getElementById('loginUser').value= '" + username + "';}) ();");
@@ -271,6 +240,11 @@ namespace BraraNo.Droid
 
 					manualLogout = false;
 					shortcutUrlNeedToBeLoaded = true;
+				}
+				else if (openLoginPage)
+				{
+					// The login page after a manual logout stays empty; a later one logs in again.
+					manualLogout = false;
 				}
 			}
 

@@ -13,8 +13,6 @@ namespace BraraNo.Droid
 	public class EnterPasswordView
 	{
 	    static EnterPasswordView instance;
-
-	    TaskCompletionSource<Boolean> loginDataEnteredSourceTask;
          
 	    private EnterPasswordView()
 	    {
@@ -35,7 +33,8 @@ namespace BraraNo.Droid
 		    
 		        var password = "";
             
-		        loginDataEnteredSourceTask = new TaskCompletionSource<Boolean>();
+		        // Each call answers through its own source, so a second dialog does not take over the first.
+		        var loginDataEnteredSourceTask = new TaskCompletionSource<Boolean>();
 
 		        await EasyCrossHelper.BeginInvokeOnMainThreadAsync(() =>
 		        {
@@ -69,6 +68,7 @@ namespace BraraNo.Droid
         }
 
         private AlertDialog globDialog;
+        private AlertDialog wiredDialog;
 	    private EditText txtPassword;
 
         public event OnCredentialsEnteredEvent OnCredentialsEntered;
@@ -77,7 +77,8 @@ namespace BraraNo.Droid
         String topDescription;
 
         
-	    EnterPasswordDialog()
+	    // The system recreates the fragment through this constructor and hands the Arguments back.
+	    public EnterPasswordDialog()
 	    {
             
 	    }
@@ -86,6 +87,8 @@ namespace BraraNo.Droid
         {
             EnterPasswordDialog frag = new EnterPasswordDialog();
 	        frag.topDescription = topDescription;
+	        frag.Arguments = new Bundle();
+	        frag.Arguments.PutString("topDescription", topDescription);
 	        return frag;
         }
 
@@ -93,6 +96,7 @@ namespace BraraNo.Droid
         {
             base.OnCreate(savedInstanceState);
             Cancelable = false;
+            topDescription = Arguments?.GetString("topDescription") ?? topDescription;
 
             AlertDialog.Builder dialogBuilder = new AlertDialog.Builder(Activity);
 
@@ -134,6 +138,11 @@ namespace BraraNo.Droid
 		public override void OnStart()
         {
             base.OnStart();
+
+            // OnStart runs again whenever the app comes back; the buttons keep their handlers.
+            if (wiredDialog == globDialog)
+                return;
+            wiredDialog = globDialog;
 
             var negativeButton = globDialog.GetButton((int)DialogButtonType.Negative);
             var positiveButton = globDialog.GetButton((int)DialogButtonType.Positive);

@@ -14,6 +14,7 @@ namespace BraraNo.Droid
     public class EnterStringDialog : DialogFragment
     {
         private AlertDialog globDialog;
+        private AlertDialog wiredDialog;
 
 	    private EditText input;
 
@@ -25,11 +26,19 @@ namespace BraraNo.Droid
  
         public delegate void OnAcceptValueEvent(string value);
 
+        // The system recreates the fragment through this constructor and hands the Arguments back.
+        public EnterStringDialog()
+        {
+        }
+
         public EnterStringDialog(string value, string description)
         {
 	        this.description = description;
 	        this.value = value;
             this.password = password;
+            Arguments = new Bundle();
+            Arguments.PutString("description", description);
+            Arguments.PutString("value", value);
         }
 
         public static EnterStringDialog NewInstance(string value, string description)
@@ -42,6 +51,8 @@ namespace BraraNo.Droid
         {
             base.OnCreate(savedInstanceState);
             Cancelable = false;
+            description = Arguments?.GetString("description") ?? description;
+            value = Arguments?.GetString("value") ?? value;
 	       
             AlertDialog.Builder alert = new AlertDialog.Builder(Activity);
 
@@ -77,6 +88,11 @@ namespace BraraNo.Droid
         public override void OnStart()
         {
             base.OnStart();
+
+            // OnStart runs again whenever the app comes back; the buttons keep their handlers.
+            if (wiredDialog == globDialog)
+                return;
+            wiredDialog = globDialog;
 
             var negativeButton = globDialog.GetButton((int)DialogButtonType.Negative);
 	        var positiveButton = globDialog.GetButton((int)DialogButtonType.Positive);

@@ -28,6 +28,7 @@ namespace BraraNo.Droid
         ListView _pushMessageListView;
         private List<PushMessage> _pushMessages;
         PushMessageAdapter _pushMessageAdapter;
+        PushMessageRepository.OnNewEntryEvent _onNewEntry;
 
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -92,6 +93,12 @@ namespace BraraNo.Droid
         }
 
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            PushMessageRepository.OnNewEntry -= _onNewEntry;
+        }
+
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
             switch (item.ItemId)
@@ -142,11 +149,12 @@ namespace BraraNo.Droid
         void WireUpEvents()
         {
             // Every new entry stored in the repository rebuilds the whole adapter, not just one
-            // row.
-            PushMessageRepository.OnNewEntry += async newEntry =>
+            // row. OnDestroy unsubscribes again.
+            _onNewEntry = async newEntry =>
             {
                 await RefreshListAsync();
             };
+            PushMessageRepository.OnNewEntry += _onNewEntry;
         }
 
         // The adapter is replaced on the main thread because a ListView may only be changed from

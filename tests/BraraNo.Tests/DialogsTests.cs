@@ -83,6 +83,21 @@ namespace BraraNo.Tests
             _host.Answer("Nein");
             Assert.True(cancel.Wait(5000) && !cancel.Result);
 
+            var backed = ConfirmDialog.Current.ShowAsync("Zurück?");
+            Until(() => Shown() != null);
+            _host.Back();
+            Assert.True(backed.Wait(5000) && !backed.Result);
+
+            // A second dialog over the first: each answers its own caller.
+            var first = ConfirmDialog.Current.ShowAsync("Erster?");
+            Until(() => Shown()?.MessageText == "Erster?");
+            var second = ConfirmDialog.Current.ShowAsync("Zweiter?");
+            Until(() => Shown()?.MessageText == "Zweiter?");
+            _host.Answer("Abbrechen");
+            _host.Answer("Ok");
+            Assert.True(Task.WhenAll(first, second).Wait(5000));
+            Assert.Equal((true, false), (first.Result, second.Result));
+
             ConfirmDialog.Current.ShowAsync("Nur bestätigen", "Ok", " ");
             Until(() => Shown() != null);
             Assert.Equal(new[] { "Ok" }, Shown().ButtonTexts.Select(b => b.Text));
@@ -93,6 +108,7 @@ namespace BraraNo.Tests
         {
             var entered = EnterPasswordView.Current.ShowAsync("Passwort der Zentrale");
             Until(() => Shown() != null);
+            Device.Run(() => Shown().OwnerFragment.OnStart()); // the app comes back from the background
             Assert.Contains("- TextView \"Passwort der Zentrale\"", _host.Screen());
             _host.Type("-", "abc");
             _host.Answer("OK");
@@ -103,6 +119,7 @@ namespace BraraNo.Tests
             Assert.True(entered.Wait(5000));
             Assert.Equal("abcd", entered.Result);
             Assert.Null(Shown());
+            Assert.Empty(Device.Errors);
 
             var cancelled = EnterPasswordView.Current.ShowAsync();
             Until(() => Shown() != null);
@@ -116,19 +133,33 @@ namespace BraraNo.Tests
         public void Name_dialog_prefills_and_accepts_the_trimmed_name()
         {
             string accepted = null;
+            EnterStringDialog dialog = null;
             Device.Run(() =>
             {
-                var dialog = EnterStringDialog.NewInstance("Wohnzimmer", "Vergeben Sie einen Namen");
-                dialog.OnAcceptValue += value => accepted = value;
+                dialog = EnterStringDialog.NewInstance("Wohnzimmer", "Vergeben Sie einen Namen");
+                dialog.OnAcceptValue += value => accepted += value;
                 dialog.Show(Device.Top.FragmentManager, "EnterStringDialog");
             });
             AppHost.Idle();
+            Device.Run(() => dialog.OnStart()); // the app comes back from the background
             Assert.Contains("- TextView \"Vergeben Sie einen Namen\"", _host.Screen());
             Assert.Equal("Wohnzimmer", DialogField().Text);
             _host.Type("-", "  Küche ");
             _host.Answer("OK");
             Assert.Equal("Küche", accepted);
             Assert.Null(Shown());
+
+            // Recreated by the system (default constructor, the saved Arguments), it shows the same texts.
+            Device.Run(() =>
+            {
+                var restored = (EnterStringDialog)Activator.CreateInstance(typeof(EnterStringDialog));
+                restored.Arguments = dialog.Arguments;
+                restored.Show(Device.Top.FragmentManager, "EnterStringDialog");
+            });
+            AppHost.Idle();
+            Assert.Contains("- TextView \"Vergeben Sie einen Namen\"", _host.Screen());
+            Assert.Equal("Wohnzimmer", DialogField().Text);
+            _host.Answer("Abbrechen");
 
             Device.Run(() => EnterStringDialog.NewInstance("Flur", "Name").Show(Device.Top.FragmentManager, "EnterStringDialog"));
             AppHost.Idle();

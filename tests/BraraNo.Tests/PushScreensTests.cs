@@ -87,6 +87,12 @@ namespace BraraNo.Tests
             _host.Do("tap buttonSaveChanges");
             WaitFor(() => Device.Run(() => Device.Top) == messages);
             Assert.Equal(stack, Device.Activities.Count);
+
+            // Closed and opened again, only the open screen listens for new messages.
+            _host.Do("back");
+            _host.Do("start PushMessagesActivity");
+            var listeners = (Delegate)typeof(PushMessageRepository).GetField("OnNewEntry", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.Single(listeners.GetInvocationList());
         }
 
         [Fact]

@@ -125,7 +125,7 @@ namespace BraraNo.Tests
             Assert.Equal(CloudUrl, Web().Url);
 
             _host.Navigate("https://1001.cloud-service.example/hilfe/anleitung.pdf");
-            Assert.Equal("https://docs.google.com/viewerng/viewer?url=https://1001.cloud-service.example/hilfe/anleitung.pdf",
+            Assert.Equal("https://docs.google.com/viewerng/viewer?url=https%3A%2F%2F1001.cloud-service.example%2Fhilfe%2Fanleitung.pdf",
                 Device.Run(() => Top<EasyHelpActivity>().FindViewById<WebView>(BraraNo.Droid.Resource.Id.webViewUrl).Url));
             _host.Back();
             _host.Navigate("http://www.example.org/impressum");
@@ -143,10 +143,16 @@ namespace BraraNo.Tests
             var pinned = Device.Run(() => Web().ReceiveSslError(new SslError(SslErrorType.Untrusted, new SslCertificate(_pinned), CloudUrl)));
             Assert.True(pinned.Proceeded);
             var unknown = Device.Run(() => Web().ReceiveSslError(new SslError(SslErrorType.Expired, new SslCertificate(_unknown), CloudUrl)));
-            AppHost.Idle();
-            Assert.Contains("Das Zertifikat ist abgelaufen. Möchten Sie trotzdem fortfahren?", _host.Screen());
-            _host.Answer("Nein");
             Assert.True(unknown.Cancelled && !unknown.Proceeded);
+            AppHost.Idle();
+            Assert.Contains("Das Zertifikat ist abgelaufen. Die Seite wird nicht geladen.", _host.Screen());
+            _host.Answer("OK");
+
+            // Auto-login without a stored password fills an empty one.
+            Start(c => c.CloudMatic.Password = null);
+            _host.Navigate(CloudUrl + "#pageLogin");
+            Assert.Contains("value= '';", Web().EvaluatedJavascript[1]);
+            Assert.Empty(Device.Errors);
         }
 
         [Fact]
@@ -246,6 +252,10 @@ namespace BraraNo.Tests
             Assert.Equal(CloudUrl, Web().Url);
             _host.Back();
             Assert.Null(Device.Top);
+
+            // Back before the first page has loaded is kept; the page follows.
+            Device.Run(() => { Device.Start(typeof(CloudMaticSmartHomeActivity)); Device.Back(); });
+            Until(() => Web().Url == CloudUrl);
         }
 
         [Fact]

@@ -28,7 +28,8 @@ namespace Android.App
         public virtual IReadOnlyList<(int Which, string Text)> ButtonTexts => Array.Empty<(int, string)>();
         public bool IsShowing { get; private set; }
 
-        internal DialogFragment OwnerFragment;
+        /// <summary>The fragment that shows this dialog, if any.</summary>
+        public DialogFragment OwnerFragment { get; internal set; }
 
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;

@@ -109,6 +109,7 @@ namespace Android.App
         public Fragment() { }
 
         public Activity Activity { get; internal set; }
+        public Bundle Arguments { get; set; }
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual void OnStart() { }
