@@ -4,7 +4,7 @@
 // declarations, assignments, if blocks and foreach loops over programs, devices and channels,
 // dom.GetObject by ID or name, CreateObject/Add/DeleteObject of programs, Name/Active/Visible/Internal,
 // and WriteLine/Write. Anything else (rule building, arithmetic) is skipped. A foreach variable ends
-// at the last element for which a statement inside one of the loop's if blocks ran, else stays empty.
+// at the last element enumerated, as on the unit (over an empty list it keeps its value).
 // The answer is the written text followed by <xml>…</xml> with every declared variable.
 using System;
 using System.Collections.Generic;
@@ -122,7 +122,6 @@ namespace BraraNo.Servers
             private readonly List<string> _declared = new List<string>();
             private readonly Dictionary<string, string> _vars = new Dictionary<string, string>();
             private readonly StringBuilder _output = new StringBuilder();
-            private int _guardedRuns;
             private int _nextId;
 
             public Run(CcuServer ccu)
@@ -135,7 +134,7 @@ namespace BraraNo.Servers
             {
                 var code = Mask(script);
                 var pos = 0;
-                Exec(Parse(code, ref pos), false);
+                Exec(Parse(code, ref pos));
                 _output.Append("<xml><exec>/rega.exe</exec><sessionId></sessionId><httpUserAgent>").Append(userAgent).Append("</httpUserAgent>");
                 foreach (var name in _declared)
                 {
@@ -220,29 +219,24 @@ namespace BraraNo.Servers
                 }
             }
 
-            private void Exec(List<Node> nodes, bool guarded)
+            private void Exec(List<Node> nodes)
             {
                 foreach (var node in nodes)
                 {
                     switch (node)
                     {
                         case IfNode ifNode:
-                            if (Condition(ifNode.Condition)) Exec(ifNode.Then, true);
-                            else if (ifNode.Else != null) Exec(ifNode.Else, true);
+                            if (Condition(ifNode.Condition)) Exec(ifNode.Then);
+                            else if (ifNode.Else != null) Exec(ifNode.Else);
                             break;
                         case ForeachNode loop:
-                            string hit = null;
                             foreach (var element in Elements(loop.Collection))
                             {
                                 _vars[loop.Variable] = element.Id.ToString();
-                                var before = _guardedRuns;
-                                Exec(loop.Body, false);
-                                if (_guardedRuns > before) hit = element.Id.ToString();
+                                Exec(loop.Body);
                             }
-                            _vars[loop.Variable] = hit ?? "";
                             break;
                         case Statement statement:
-                            if (guarded) _guardedRuns++;
                             Do(statement.Text);
                             break;
                     }

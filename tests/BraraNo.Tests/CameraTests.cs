@@ -65,6 +65,11 @@ namespace BraraNo.Tests
             Assert.False((await Camera.GetBewardOutdoorCameraInfo(_ip, "admin", "password")).LoginSuccess);
             Assert.True((await Camera.GetBewardOutdoorCameraInfo(_ip, "admin", "geheim1")).LoginSuccess);
             Assert.False(await Camera.SetPassword(_ip, "admin", "admin", "password", "anders", true));
+
+            // &, # and + reach the camera as typed.
+            Assert.True(await Camera.SetPassword(_ip, "admin", "admin", "geheim1", "a&b#c+d", true));
+            Assert.False((await Camera.GetBewardOutdoorCameraInfo(_ip, "admin", "a")).LoginSuccess);
+            Assert.True((await Camera.GetBewardOutdoorCameraInfo(_ip, "admin", "a&b#c+d")).LoginSuccess);
         }
 
         [Fact]

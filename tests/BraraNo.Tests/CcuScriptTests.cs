@@ -72,6 +72,9 @@ namespace BraraNo.Tests
             Assert.True(await builder.AddDestinationActorAsync("Licht Flur", "STATE", "1"));
             Assert.Contains("singleCondition.LeftVal(1304);", builder.FullProgramSkript);
             Assert.Contains("action.DestinationDP(1202);", builder.FullProgramSkript);
+            // A Sub condition keeps the operator it is given (Or), not the check type.
+            Assert.True(await builder.AddConditionSwitchAsync(Builder.Level.Sub, "Fenster Bad", Builder.OperatorType.Or, false, Builder.CheckType.OnRefresh));
+            Assert.Contains("oSCTmp.OperatorType(2);oSCTmp.ConditionType(1);", builder.FullProgramSkript);
 
             Assert.True(await builder.ExecuteResultAsync());
             Assert.True(await Program.GetProgramIdByNameAsync(_ccu, name) > 1403);
@@ -96,6 +99,11 @@ namespace BraraNo.Tests
             GridDisplayItemRepository.Save(Tile(4, outside.ID, null)); // outside the 2 x 2 grid
             SystemvariableRepository.Systemvariables.Clear();
 
+            // A call while a sync runs returns at once and leaves that sync's flag set.
+            SystemvariableRepository.SyncWorking = true;
+            SystemvariableRepository.SyncWithCcu(settings, view.ID);
+            Assert.True(SystemvariableRepository.SyncWorking);
+            SystemvariableRepository.SyncWorking = false;
             SystemvariableRepository.SyncWithCcu(settings, view.ID);
 
             // 0.125 rounds away from zero; web entities are decoded.

@@ -176,21 +176,22 @@ namespace BraraNo.Tests
         [Fact]
         public void System_variable_cache_is_refreshed_by_type_save_and_delete()
         {
-            SystemvariableRepository.GetAllByType(2);
+            SystemvariableRepository.Systemvariables.Clear();
             MarcelloDatabase.Instance.SaveItem(new Systemvariable { ID = Guid.NewGuid(), Name = "Wert", Type = 4 });
             MarcelloDatabase.Instance.SaveItem(new Systemvariable { ID = Guid.NewGuid(), Name = "Anwesend", Type = 2 });
             Assert.Equal(new[] { "Anwesend", "Wert" }, SystemvariableRepository.GetAll().Select(x => x.Name));
 
-            Assert.Equal("Wert", SystemvariableRepository.GetAllByType(4).Single().Name);
-            var wert = SystemvariableRepository.GetAll().Single();
+            // By type leaves the other types in the cache.
+            var wert = SystemvariableRepository.GetAllByType(4).Single();
+            Assert.Equal(new[] { "Anwesend", "Wert" }, SystemvariableRepository.GetAll().Select(x => x.Name));
             wert.Value = "3.14";
             SystemvariableRepository.Save(wert);
             SystemvariableRepository.Save(new Systemvariable { ID = Guid.NewGuid(), Name = "Neu", Type = 4 });
-            Assert.Equal(new[] { "Wert", "Neu" }, SystemvariableRepository.GetAll().Select(x => x.Name));
+            Assert.Equal(new[] { "Anwesend", "Wert", "Neu" }, SystemvariableRepository.GetAll().Select(x => x.Name));
             Until(() => MarcelloDatabase.Instance.GetItem<Systemvariable>(wert.ID).Value == "3.14");
 
             SystemvariableRepository.Delete(wert);
-            Assert.Equal("Neu", SystemvariableRepository.GetAll().Single().Name);
+            Assert.Equal(new[] { "Anwesend", "Neu" }, SystemvariableRepository.GetAll().Select(x => x.Name));
             Assert.Null(MarcelloDatabase.Instance.GetItem<Systemvariable>(wert.ID));
         }
     }

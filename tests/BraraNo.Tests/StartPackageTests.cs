@@ -112,8 +112,8 @@ namespace BraraNo.Tests
         public void Room_channel_and_program_json_is_mapped_onto_their_properties()
         {
             var room = new Room();
-            room.Map(Pair(@"{ ""room"": { ""Name"": ""${roomKitchen}"", ""EnumInfo"": ""Erdgeschoss"" } }"));
-            Assert.Equal(("Küche", "Erdgeschoss"), (room.Name, room.Description));
+            room.Map(Pair(@"{ ""room"": { ""ID"": 7, ""Name"": ""${roomKitchen}"", ""EnumInfo"": ""Erdgeschoss"" } }"));
+            Assert.Equal((7, "Küche", "Erdgeschoss"), (room.ID, room.Name, room.Description));
 
             var channel = new Channel();
             channel.Map(Pair(@"{ ""channel"": { ""Name"": ""Licht Flur"", ""Address"": ""MEQ0234567:1"", ""ChnDirection"": 2, ""ChannelType"": ""26"", ""Farbe"": ""rot"" } }"));

@@ -165,6 +165,16 @@ namespace BraraNo.Tests
             Assert.False(Service.RestartIfNeeded(true));
         }
 
+        [Fact]
+        public void Start_returns_when_the_unit_sends_no_callback()
+        {
+            _ccu.Dispose(); // no unit, so no listDevices call stamps LastXmlRpcResponseDate
+            Service.LastXmlRpcResponseDate = DateTime.MinValue;
+            Service.Start();
+            Assert.True(Service.ServiceRunning);
+            Assert.False(Service.RestartIfNeeded());
+        }
+
         [XmlRpcExposed]
         public class Echo
         {

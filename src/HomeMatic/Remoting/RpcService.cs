@@ -276,6 +276,7 @@ namespace HomeMatic.Remoting
             if (needStart || force || sett.Ccu.InternalConnection != this.InternalConnection || sett.NeedRestartXmlRpc)
             {
                 sett.NeedRestartXmlRpc = false;
+                LastXmlRpcResponseDate = DateTime.Now; // else the Start below restarts again
                 SettingsRepository.Save(sett);
                 Console.WriteLine("==>> Restarting Xml-Rpc Service!");
                 Shutdown();

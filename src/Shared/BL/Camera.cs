@@ -54,7 +54,7 @@ namespace BraraNo.Shared.BL
 
                     if (IsBewardOutdoorCam)
                     {
-                        string getRequest = $"http://{ipAddress}/cgi-bin/pwdgrp_cgi?action=update&user={currentUsername}&pwd={currentPassword}&username={newUsername}&password={newPassword}";
+                        string getRequest = $"http://{ipAddress}/cgi-bin/pwdgrp_cgi?action=update&user={Uri.EscapeDataString(currentUsername)}&pwd={Uri.EscapeDataString(currentPassword)}&username={Uri.EscapeDataString(newUsername)}&password={Uri.EscapeDataString(newPassword)}";
                         var response = EasyCrossHelper.HttpGetRequest(getRequest);
 
                         if (EasyConvert.ToString(response?.Trim()) != "OK")
@@ -86,7 +86,7 @@ namespace BraraNo.Shared.BL
 
                     if (IsBewardOutdoorCam)
                     {
-                        string getRequest = $"http://{ipAddress}/cgi-bin/network_cgi?action=get&user={username}&pwd={password}";
+                        string getRequest = $"http://{ipAddress}/cgi-bin/network_cgi?action=get&user={Uri.EscapeDataString(username)}&pwd={Uri.EscapeDataString(password)}";
                         var response = EasyCrossHelper.HttpGetRequest(getRequest);
 
 
@@ -152,9 +152,9 @@ namespace BraraNo.Shared.BL
                     {
                         string getRequest = "";
                         if (networkInfo.DHCPEnabled)
-                            getRequest = $"http://{ipAddress}/cgi-bin/network_cgi?action=set&user={username}&pwd={password}&BootProto=none&IPAddress={networkInfo.IP}&SubnetMask={networkInfo.SubnetMask}&DefaultRouter={networkInfo.DefaultRouter}&DNSServer1={networkInfo.DNSServer1}&DNSServer2=8.8.8.8";
+                            getRequest = $"http://{ipAddress}/cgi-bin/network_cgi?action=set&user={Uri.EscapeDataString(username)}&pwd={Uri.EscapeDataString(password)}&BootProto=none&IPAddress={networkInfo.IP}&SubnetMask={networkInfo.SubnetMask}&DefaultRouter={networkInfo.DefaultRouter}&DNSServer1={networkInfo.DNSServer1}&DNSServer2=8.8.8.8";
                         else
-                            getRequest = $"http://{ipAddress}/cgi-bin/network_cgi?action=set&user={username}&pwd={password}&BootProto=dhcp";
+                            getRequest = $"http://{ipAddress}/cgi-bin/network_cgi?action=set&user={Uri.EscapeDataString(username)}&pwd={Uri.EscapeDataString(password)}&BootProto=dhcp";
 
                         var response = EasyCrossHelper.HttpGetRequest(getRequest);
 
@@ -198,7 +198,7 @@ namespace BraraNo.Shared.BL
         {
             var result = await Task.Run(() =>
             {
-                string getRequest = $"http://{ipAddress}/cgi-bin/systeminfo_cgi?user={username}&pwd={password}";
+                string getRequest = $"http://{ipAddress}/cgi-bin/systeminfo_cgi?user={Uri.EscapeDataString(username)}&pwd={Uri.EscapeDataString(password)}";
                 var response = EasyCrossHelper.HttpGetRequest(getRequest, 2000);
                 bool loginSuccess = response.Contains("User or Password error", StringComparison.OrdinalIgnoreCase) == false;
                 var result = new DeviceInformation()

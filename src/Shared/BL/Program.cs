@@ -85,7 +85,8 @@ namespace BraraNo.Shared.BL
         public static async Task<int> GetProgramIdByNameAsync(CCU ccu, string programName)
         {
             // Runs the blocking proxy call on a worker thread. The ID is read from the script
-            // variable sPID in the response, not from the WriteLine output.
+            // variable sProgramId, set only for the matching program; the loop variable sPID ends
+            // at the last program enumerated.
             int resultValue = await Task.Run(() =>
             {
                 try
@@ -97,12 +98,14 @@ namespace BraraNo.Shared.BL
                     programCmd += "if (oPrograms)";
                     programCmd += "{";
                     programCmd += "string sPID;";
+                    programCmd += "string sProgramId;";
                     programCmd += "foreach( sPID, oPrograms.EnumIDs() )";
                     programCmd += "{";
                     programCmd += "object o = dom.GetObject( sPID );";
                     programCmd += "    if( o )";
                     programCmd += "    {";
                     programCmd += "      if (o.Name() == \"" + EscapeScriptString(programName) + "\") {";
+                    programCmd += "        sProgramId = o.ID();";
                     programCmd += "        WriteLine(o.ID());";
                     programCmd += "      }";
                     programCmd += "    }";
@@ -114,12 +117,12 @@ namespace BraraNo.Shared.BL
 
                     var program = new HomeMatic.Remoting.ScriptProxy(ccu, -1);
                     var response = program.Invoke(programCmd, true);
-                    int result = EasyConvert.ToInt32(response["sPID"]);
+                    int result = EasyConvert.ToInt32(response["sProgramId"]);
                     return result;
                 }
                 catch
                 {
-                    // Any failure, including an sPID that is missing or cannot be converted,
+                    // Any failure, including an sProgramId that is missing or cannot be converted,
                     // surfaces as this generic exception without the inner one.
                     throw new Exception("Fehler in GetProgramIdByNameAsync!");
                 }
@@ -763,7 +766,7 @@ namespace BraraNo.Shared.BL
                 programSkript += "    oSCTmp.OperatorType(OPERATOR_AND);";
                 programSkript += "  }";
                 programSkript += "}";
-                programSkript += "oSCTmp.OperatorType(" + EasyConvert.ToString((int)triggerType) + ");";
+                programSkript += "oSCTmp.OperatorType(" + EasyConvert.ToString((int)singleConditionType) + ");";
                 programSkript += "oSCTmp.ConditionType(1);"; //Immer bei Wechsel oder Änderung
                 programSkript += "oSCTmp.ConditionType2(1);";
                 programSkript += "oSCTmp.LeftValType(ivtObjectId);"; //linker Wert eines Vergleichs ist eine Objekt-ID(z.B. DP) - ein Wert kann auch ein String sein

@@ -147,7 +147,7 @@ namespace BraraNo.Shared.BL
                     // Template names such as "roomKitchen" or "${roomKitchen}" become the German
                     // display name "Küche". Other values keep the raw JsonValue, which the indexer
                     // then converts.
-                    GetTemplateNames().TryGetValue((string)t.Value, out var tplName);
+                    GetTemplateNames().TryGetValue(EasyConvert.ToString(t.Value), out var tplName);
                     if (!string.IsNullOrEmpty(tplName))
                     {
                         value = tplName;

@@ -68,7 +68,7 @@ namespace BraraNo.Shared.BL
                     stream.Write(postBytes, 0, postBytes.Length);
                 }
 
-                HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
+                using HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
                 // HttpWebRequest.GetResponse already throws WebException for 4xx and 5xx. This
                 // else branch only sees other non-200 codes that reach it without an exception.
                 if (httpResponse.StatusCode == HttpStatusCode.OK)

@@ -204,8 +204,9 @@ namespace BraraNo.Shared.BL
                                                 scriptString = scriptString.Replace(keyword, channelIdByName.ToString());
                                             }
                                         }
-                                        catch (Exception)
+                                        catch (Exception ex)
                                         {
+                                            System.Console.WriteLine("Placeholder " + keyword + " not replaced: " + ex.Message);
                                         }
                                     }
                                 }

@@ -90,9 +90,9 @@ namespace BraraNo.Shared.DAL
                         deviceItems[i].Value = EasyConvert.ToString(valueFromCcu);
                         ParameterDescriptionRepository.Save(deviceItems[i]);                        
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        Console.WriteLine("!!!>>> Error in SyncWithCcu Devices for " + deviceItems[i].ValueKey + ": " + ex.Message);
                     }
                 }
 

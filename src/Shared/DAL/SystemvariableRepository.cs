@@ -54,10 +54,10 @@ namespace BraraNo.Shared.DAL
         // Returns all Sysvars by specific type
         public static IEnumerable<Systemvariable> GetAllByType(int type)
         {            
-            // Only these four type codes reload, and the result replaces the shared cache list
-            // used by Get and GetAll.
+            // Only these four type codes are filtered, from the shared cache list used by Get and
+            // GetAll, which keeps all types.
             if (type == 20 || type == 16 || type == 4 || type == 2)
-                Systemvariables = MarcelloDatabase.Instance.GetItems<Systemvariable>().Where(x => x.Type == type).ToList(); 
+                return GetAll().Where(x => x.Type == type).ToList();
 
             return Systemvariables;
         }
@@ -95,8 +95,8 @@ namespace BraraNo.Shared.DAL
         }
 
         /// <summary>
-        /// Makes an overlapping SyncWithCcu call return at once. The finally block clears it, also
-        /// after the early return for a missing screen.
+        /// Makes an overlapping SyncWithCcu call return at once. The finally block of the call that
+        /// set it clears it, also after the early return for a missing screen.
         /// </summary>
         public static bool SyncWorking { get; set; } = false;
 
@@ -106,12 +106,16 @@ namespace BraraNo.Shared.DAL
         /// </summary>
         public static void SyncWithCcu(Settings settings, Guid? currentViewId)
         {
+            bool syncStarted = false;
             try
             {
-                if (SyncWorking || !currentViewId.HasValue)
-                    return;
+                lock (me)
+                {
+                    if (SyncWorking || !currentViewId.HasValue)
+                        return;
 
-                SyncWorking = true;
+                    SyncWorking = syncStarted = true;
+                }
 
                 var currentView = ViewRepository.Get(currentViewId);
 
@@ -189,7 +193,8 @@ namespace BraraNo.Shared.DAL
             }
             finally
             {
-                SyncWorking = false;
+                if (syncStarted)
+                    SyncWorking = false;
             }
         }        
     }

@@ -31,7 +31,7 @@ namespace BraraNo.Shared.Model
                 out DeviceAndHandle device)
         {
             device = new DeviceAndHandle();
-            var d = devices.Find(x => x.Device.Ip == deviceName && EasyConvert.ToBool(x.Device?.LoginSuccess));
+            var d = devices.Find(x => x.Device?.Ip == deviceName && EasyConvert.ToBool(x.Device?.LoginSuccess));
             if (d != null)
             {
                 device = d;

@@ -31,18 +31,18 @@ namespace BraraNo.Shared.Model
         {
             try
             {
-                if (!this.IsDefined)
+                if (!this.IsHostDefinied)
                 {
                     throw new Exception("Die lokalen Daten wurden nicht angegeben");
                 }
 
                 var url = new UriBuilder("http", this.Host, 80, "/cmsh/index.html").Uri.AbsoluteUri;
-                var httpClient = new System.Net.Http.HttpClient(new ModernHttpClient.NativeMessageHandler())
+                using var httpClient = new System.Net.Http.HttpClient(new ModernHttpClient.NativeMessageHandler())
                 {
                     Timeout = TimeSpan.FromSeconds(2)
                 };
 
-                var response = await httpClient.GetAsync(url);
+                using var response = await httpClient.GetAsync(url);
                 if (!response.IsSuccessStatusCode)
                 {
                     throw new Exception($"Fehler mit dem folgenden Status Code: {response.StatusCode}");
