@@ -47,35 +47,35 @@ namespace CustomLibrary
                 // The handlers read the events at click time, so subscribers added after
                 // construction are still raised. SetButton, SetButton2 and SetButton3 place the
                 // positive, negative and neutral buttons.
-                alertDialog.SetButton(ButtonOKText, ((System.EventHandler<Android.Content.DialogClickEventArgs>)((s, ev) =>
+                alertDialog.SetButton(ButtonOKText, (s, ev) =>
                 {
                     if (OnOkClicked != null)
                     {
                         OnOkClicked();
                     }
-                })));
+                });
             }
 
             if (ButtonNoText != string.Empty)
             {
-                alertDialog.SetButton2(ButtonNoText, ((System.EventHandler<Android.Content.DialogClickEventArgs>)((s, ev) =>
+                alertDialog.SetButton2(ButtonNoText, (s, ev) =>
                 {
                     if (OnNoClicked != null)
                     {
                         OnNoClicked();
                     }
-                })));
+                });
             }
 
             if (ButtonCancelText != string.Empty)
             {
-                alertDialog.SetButton3(ButtonCancelText, ((System.EventHandler<Android.Content.DialogClickEventArgs>)((s, ev) =>
+                alertDialog.SetButton3(ButtonCancelText, (s, ev) =>
                 {
                     if (OnCancelClicked != null)
                     {
                         OnCancelClicked();
                     }
-                })));
+                });
             }
         }
 

@@ -440,7 +440,6 @@ namespace HomeMatic.Remoting
             Console.WriteLine("READDED DEVICES EVENT INTERFACE " + interfaceId + " !");
             LastXmlRpcResponseDate = DateTime.Now;
 
-            List<DeviceDescription> deviceList = new List<DeviceDescription>();
             List<string> devAddressList = new List<string>();
             for (int i = 0; i < readdedDevices.Count; i++)
             {

@@ -12,11 +12,11 @@ namespace HomeMatic.Remoting
         {
         }
 
-        public RssiInfo(string sender, string receiver, int rssiInfo)
+        public RssiInfo(string sender, string receiver, int rssiValue)
         {
             this.sender = sender;
             this.receiver = receiver;
-            this.rssiValue = rssiInfo;
+            this.rssiValue = rssiValue;
         }
 
         public bool IsValid

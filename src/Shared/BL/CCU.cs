@@ -5,7 +5,6 @@ using BraraNo.Shared.BL.Contracts;
 using BraraNo.Shared.DL.SQLite;
 using BraraNo.Shared.Helpers;
 using BraraNo.Shared.Model;
-using HomeMatic.HomeMatic;
 using HomeMatic.Remoting;
 
 namespace BraraNo.Shared.BL
@@ -76,7 +75,7 @@ namespace BraraNo.Shared.BL
         {
             // A missing date counts as invalid. The date is compared with local time, and a
             // certificate that ends exactly now still counts as valid (>=).
-            if (CertificateValidDateTime != null && CertificateValidDateTime != null)
+            if (CertificateValidDateTime != null)
             {
                 if (CertificateValidDateTime.Value >= DateTime.Now)
                     return true;
@@ -236,8 +235,7 @@ namespace BraraNo.Shared.BL
                     return $"http://{IP}/";
                 }
                 Console.WriteLine("!!! using external connection !!!");
-                var ccu = $"https://{CloudMaticId}.meine-homematic.de/";
-                return ccu;
+                return $"https://{CloudMaticId}.meine-homematic.de/";
             }
 
         }
@@ -248,7 +246,7 @@ namespace BraraNo.Shared.BL
         /// </summary>
         public async Task<bool> CheckIfCcuReadyAsync()
         {
-            var x = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -263,7 +261,6 @@ namespace BraraNo.Shared.BL
                     return false;
                 }
             });
-            return x;
         }
 
         /// <summary>
@@ -275,8 +272,7 @@ namespace BraraNo.Shared.BL
             try
             {
                 var script = new ScriptProxy(this);
-                var x = script.IsReachableN();
-                return x;
+                return script.IsReachableN();
             }
             catch
             {
@@ -292,9 +288,9 @@ namespace BraraNo.Shared.BL
             try
             {
                 var script = new ScriptProxy(this);
-                var x = script.IsCcuReady();
-                IsCcuReady = x;
-                return x;
+                var isReady = script.IsCcuReady();
+                IsCcuReady = isReady;
+                return isReady;
             }
             catch
             {

@@ -29,10 +29,10 @@ namespace BraraNo.Shared.BL
 
         public bool IsEasyCam()
         {
-            List<string> Models = new List<string>();
-            Models.Add("FC2501PA");
+            List<string> models = new List<string>();
+            models.Add("FC2501PA");
 
-            return !string.IsNullOrEmpty(ProductName) && Models.Contains(ProductName);
+            return !string.IsNullOrEmpty(ProductName) && models.Contains(ProductName);
         }
 
         public bool IsOutdoorBewardCamera()

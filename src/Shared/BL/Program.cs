@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Json;
 using System.Threading.Tasks;
-using Java.Nio.FileNio;
 using MarcelloDB.Attributes;
 using BraraNo.Shared.BL.Contracts;
 using BraraNo.Shared.DL.SQLite;
@@ -47,7 +46,7 @@ namespace BraraNo.Shared.BL
                 {
                     if (EasyConvert.ToString(data.Key) == "ID")
                     {
-                        this[EasyConvert.ToString("CcuId")] = data.Value;
+                        this["CcuId"] = data.Value;
                     }
                     else
                     {
@@ -643,9 +642,9 @@ namespace BraraNo.Shared.BL
             {
                 bool result = await Task.Run(async () =>
                 {
-                    int sensorChannelID = await GetChannelIdByNameAsync(Ccu, deviceName);
-                    int conditionDatapointId = await GetChannelDPFromTypeAsync(Ccu, sensorChannelID, DPName);
-                    AddDestinationActorConditionOption(sensorChannelID, conditionDatapointId, state, "00:00:00");
+                    int actorChannelId = await GetChannelIdByNameAsync(Ccu, deviceName);
+                    int destinationDatapointId = await GetChannelDPFromTypeAsync(Ccu, actorChannelId, DPName);
+                    AddDestinationActorConditionOption(actorChannelId, destinationDatapointId, state, "00:00:00");
                     return true;
                 });
                 return result;
@@ -747,10 +746,10 @@ namespace BraraNo.Shared.BL
             /// </summary>
             /// <param name="sensorChannelID">Sensor channel identifier.</param>
             /// <param name="sensorDPID">Sensor DP identifier.</param>
-            /// <param name="singleConditionType">Operator type.</param>
+            /// <param name="operatorType">Operator type.</param>
             /// <param name="rightVal1">Right val1.</param>
             /// <param name="triggerType">Trigger type.</param>
-            public void AddSingleConditionOption(int sensorChannelID, int sensorDPID, OperatorType singleConditionType, string rightVal1, CheckType triggerType)
+            public void AddSingleConditionOption(int sensorChannelID, int sensorDPID, OperatorType operatorType, string rightVal1, CheckType triggerType)
             {
                 // Appends to condition, the one declared by the last AddConditionOption or
                 // AddConditionSysvarOption, so one of those must have run first.
@@ -766,7 +765,7 @@ namespace BraraNo.Shared.BL
                 programSkript += "    oSCTmp.OperatorType(OPERATOR_AND);";
                 programSkript += "  }";
                 programSkript += "}";
-                programSkript += "oSCTmp.OperatorType(" + EasyConvert.ToString((int)singleConditionType) + ");";
+                programSkript += "oSCTmp.OperatorType(" + EasyConvert.ToString((int)operatorType) + ");";
                 programSkript += "oSCTmp.ConditionType(1);"; //Immer bei Wechsel oder Änderung
                 programSkript += "oSCTmp.ConditionType2(1);";
                 programSkript += "oSCTmp.LeftValType(ivtObjectId);"; //linker Wert eines Vergleichs ist eine Objekt-ID(z.B. DP) - ein Wert kann auch ein String sein

@@ -6,7 +6,6 @@ using System.Reflection;
 using BraraNo.Shared.BL.Attributes;
 using BraraNo.Shared.BL.Contracts;
 using BraraNo.Shared.DL.SQLite;
-using BraraNo.Shared.Managers.Api.Backend.Attributes;
 
 namespace BraraNo.Shared.BL
 {

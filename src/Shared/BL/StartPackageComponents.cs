@@ -2,7 +2,6 @@ using System.Json;
 using BraraNo.Shared.BL.Attributes;
 using BraraNo.Shared.BL.Contracts;
 using BraraNo.Shared.DL.SQLite;
-using BraraNo.Shared.Managers.Api.Backend.Attributes;
 
 namespace BraraNo.Shared.BL
 {

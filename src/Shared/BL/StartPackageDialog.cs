@@ -7,7 +7,6 @@ using BraraNo.Shared.BL.Attributes;
 using BraraNo.Shared.BL.Contracts;
 using BraraNo.Shared.DL.SQLite;
 using BraraNo.Shared.Enums;
-using BraraNo.Shared.Managers.Api.Backend.Attributes;
 
 namespace BraraNo.Shared.BL
 {	
@@ -150,10 +149,10 @@ namespace BraraNo.Shared.BL
 		/// earlier Map.
 		/// </summary>
 		[Ignore]
-        public void Map(JsonValue startPackageComponents)
+        public void Map(JsonValue startPackageDialog)
         {
             Labels = new List<StartPackageLabel>();
-            foreach (KeyValuePair<string, JsonValue> item in (JsonObject)startPackageComponents)
+            foreach (KeyValuePair<string, JsonValue> item in (JsonObject)startPackageDialog)
             {
                 try
                 {

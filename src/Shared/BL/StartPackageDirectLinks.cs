@@ -1,6 +1,5 @@
 using BraraNo.Shared.BL.Contracts;
 using BraraNo.Shared.DL.SQLite;
-using BraraNo.Shared.Managers.Api.Backend.Attributes;
 
 namespace BraraNo.Shared.BL
 {

@@ -32,15 +32,13 @@ namespace BraraNo.Shared.BL
             get
             {
                 PropertyInfo[] array = GetType().GetProperties();
-                int num;
-                for (int i = 0; i < array.Length; i = num + 1)
+                for (int i = 0; i < array.Length; i++)
                 {
-                    PropertyInfo startPackageOrderSegmentPropertyInfo = array[i];
-                    if (startPackageOrderSegmentPropertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (startPackageOrderSegmentPropertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
+                    PropertyInfo propertyInfo = array[i];
+                    if (propertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (propertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
                     {
-                        return startPackageOrderSegmentPropertyInfo.GetValue(this, null);
+                        return propertyInfo.GetValue(this, null);
                     }
-                    num = i;
                 }
                 throw new IndexOutOfRangeException(string.Format("Index out of range: Property not found: {0}", ObjectAttribute));
             }
@@ -49,38 +47,37 @@ namespace BraraNo.Shared.BL
             set
             {
                 PropertyInfo[] array = GetType().GetProperties();
-                int num;
-                for (int i = 0; i < array.Length; i = num + 1)
+                for (int i = 0; i < array.Length; i++)
                 {
-                    PropertyInfo customerOrderSegmentPropertyInfo = array[i];
+                    PropertyInfo propertyInfo = array[i];
                     try
                     {
-                        if (customerOrderSegmentPropertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (customerOrderSegmentPropertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
+                        if (propertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (propertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
                         {
-                            if (customerOrderSegmentPropertyInfo.PropertyType == typeof(string)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToString(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(DateTime)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDateTime(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(DateTime?))
+                            if (propertyInfo.PropertyType == typeof(string)) propertyInfo.SetValue(this, EasyConvert.ToString(value), null);
+                            else if (propertyInfo.PropertyType == typeof(DateTime)) propertyInfo.SetValue(this, EasyConvert.ToDateTime(value), null);
+                            else if (propertyInfo.PropertyType == typeof(DateTime?))
                             {
                                 DateTime? dt = EasyConvert.ToDateTimeOrNull(value);
                                 if (dt is null || dt == DateTime.MinValue)
                                 {
-                                    customerOrderSegmentPropertyInfo.SetValue(this, null, null);
+                                    propertyInfo.SetValue(this, null, null);
                                 }
                                 else
                                 {
-                                    customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDateTimeOrNull(value), null);
+                                    propertyInfo.SetValue(this, EasyConvert.ToDateTimeOrNull(value), null);
                                 }
                             }
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(int)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToInt32(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(int?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToInt32OrNull(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(decimal)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDecimal(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(decimal?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDecimalOrNull(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(bool)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToBool(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(bool?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToBoolOrNull(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(Guid)) customerOrderSegmentPropertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(Guid?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(string[])) customerOrderSegmentPropertyInfo.SetValue(this, (value as System.Collections.IEnumerable).Cast<string>().ToArray(), null);
-                            else customerOrderSegmentPropertyInfo.SetValue(this, value, null);
+                            else if (propertyInfo.PropertyType == typeof(int)) propertyInfo.SetValue(this, EasyConvert.ToInt32(value), null);
+                            else if (propertyInfo.PropertyType == typeof(int?)) propertyInfo.SetValue(this, EasyConvert.ToInt32OrNull(value), null);
+                            else if (propertyInfo.PropertyType == typeof(decimal)) propertyInfo.SetValue(this, EasyConvert.ToDecimal(value), null);
+                            else if (propertyInfo.PropertyType == typeof(decimal?)) propertyInfo.SetValue(this, EasyConvert.ToDecimalOrNull(value), null);
+                            else if (propertyInfo.PropertyType == typeof(bool)) propertyInfo.SetValue(this, EasyConvert.ToBool(value), null);
+                            else if (propertyInfo.PropertyType == typeof(bool?)) propertyInfo.SetValue(this, EasyConvert.ToBoolOrNull(value), null);
+                            else if (propertyInfo.PropertyType == typeof(Guid)) propertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
+                            else if (propertyInfo.PropertyType == typeof(Guid?)) propertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
+                            else if (propertyInfo.PropertyType == typeof(string[])) propertyInfo.SetValue(this, (value as System.Collections.IEnumerable).Cast<string>().ToArray(), null);
+                            else propertyInfo.SetValue(this, value, null);
 
                             return;
                         }
@@ -88,10 +85,6 @@ namespace BraraNo.Shared.BL
                     catch (Exception ex)
                     {
                         throw ex;
-                    }
-                    finally
-                    {
-                        num = i;
                     }
                 }
                 throw new IndexOutOfRangeException(string.Format("Index out of range: Property not found: {0}", ObjectAttribute));
@@ -153,8 +146,8 @@ namespace BraraNo.Shared.BL
                             string[] splittedName = replaceItem.Split('.');
                             if (splittedName is not null && splittedName.Length > 0)
                             {
-                                int _componentId = EasyConvert.ToInt32(splittedName[0]);
-                                StartPackageComponent component = CustomClass.GetInstance().CustomersPackage.Components.FirstOrDefault(x => x.ID == _componentId);
+                                int componentId = EasyConvert.ToInt32(splittedName[0]);
+                                StartPackageComponent component = CustomClass.GetInstance().CustomersPackage.Components.FirstOrDefault(x => x.ID == componentId);
                                 if (component is not null && component.ConfiguratedDevice is not null)
                                 {
                                     if (splittedName.Length == 3)
@@ -189,10 +182,10 @@ namespace BraraNo.Shared.BL
                                                 // The fifth segment is the datapoint type, "STATE"
                                                 // in the example above. A 0 from either lookup
                                                 // leaves the placeholder unreplaced.
-                                                string channelDatapointName = EasyConvert.ToString(splittedName[4]);
-                                                int channelIdByName = EasyConvert.ToInt32(Program.GetChannelIdByNameAsync(CustomClass.GetInstance().SelectedCcu, channelName).Result);
+                                                string channelDatapointName = splittedName[4];
+                                                int channelIdByName = Program.GetChannelIdByNameAsync(CustomClass.GetInstance().SelectedCcu, channelName).Result;
                                                 if (channelIdByName == 0) continue;
-                                                int dpIdByName = EasyConvert.ToInt32(Program.GetChannelDPFromTypeAsync(CustomClass.GetInstance().SelectedCcu, channelIdByName, channelDatapointName).Result);
+                                                int dpIdByName = Program.GetChannelDPFromTypeAsync(CustomClass.GetInstance().SelectedCcu, channelIdByName, channelDatapointName).Result;
                                                 if (dpIdByName == 0) continue;
                                                 scriptString = scriptString.Replace(keyword, dpIdByName.ToString());
                                             }
@@ -235,7 +228,7 @@ namespace BraraNo.Shared.BL
                             string[] variableNames = replaceItem.Split('.');
                             string ccuVariableName = variableNames[0];
                             int ccuVariableId = Program.GetSysvarIdByNameAsync(CustomClass.GetInstance().SelectedCcu, ccuVariableName).Result;
-                            scriptString = scriptString.Replace(keyword, EasyConvert.ToInt32(ccuVariableId).ToString());
+                            scriptString = scriptString.Replace(keyword, ccuVariableId.ToString());
                         }
                     }
                     catch

@@ -28,15 +28,13 @@ namespace BraraNo.Shared.BL
             get
             {
                 PropertyInfo[] array = GetType().GetProperties();
-                int num;
-                for (int i = 0; i < array.Length; i = num + 1)
+                for (int i = 0; i < array.Length; i++)
                 {
-                    PropertyInfo startPackageOrderSegmentPropertyInfo = array[i];
-                    if (startPackageOrderSegmentPropertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (startPackageOrderSegmentPropertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
+                    PropertyInfo propertyInfo = array[i];
+                    if (propertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (propertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
                     {
-                        return startPackageOrderSegmentPropertyInfo.GetValue(this, null);
+                        return propertyInfo.GetValue(this, null);
                     }
-                    num = i;
                 }
                 throw new IndexOutOfRangeException(string.Format("Index out of range: Property not found: {0}", ObjectAttribute));
             }
@@ -47,38 +45,37 @@ namespace BraraNo.Shared.BL
             set
             {
                 PropertyInfo[] array = GetType().GetProperties();
-                int num;
-                for (int i = 0; i < array.Length; i = num + 1)
+                for (int i = 0; i < array.Length; i++)
                 {
-                    PropertyInfo customerOrderSegmentPropertyInfo = array[i];
+                    PropertyInfo propertyInfo = array[i];
                     try
                     {
-                        if (customerOrderSegmentPropertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (customerOrderSegmentPropertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
+                        if (propertyInfo.Name.ToUpper() == ObjectAttribute.ToUpper() || (propertyInfo.GetCustomAttribute<CustomAttribute>() is CustomAttribute customAttribute && customAttribute.Member.ToUpper() == ObjectAttribute.ToUpper()))
                         {
-                            if (customerOrderSegmentPropertyInfo.PropertyType == typeof(string)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToString(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(DateTime)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDateTime(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(DateTime?))
+                            if (propertyInfo.PropertyType == typeof(string)) propertyInfo.SetValue(this, EasyConvert.ToString(value), null);
+                            else if (propertyInfo.PropertyType == typeof(DateTime)) propertyInfo.SetValue(this, EasyConvert.ToDateTime(value), null);
+                            else if (propertyInfo.PropertyType == typeof(DateTime?))
                             {
                                 DateTime? dt = EasyConvert.ToDateTimeOrNull(value);
                                 if (dt is null || dt == DateTime.MinValue)
                                 {
-                                    customerOrderSegmentPropertyInfo.SetValue(this, null, null);
+                                    propertyInfo.SetValue(this, null, null);
                                 }
                                 else
                                 {
-                                    customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDateTimeOrNull(value), null);
+                                    propertyInfo.SetValue(this, EasyConvert.ToDateTimeOrNull(value), null);
                                 }
                             }
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(int)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToInt32(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(int?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToInt32OrNull(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(decimal)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDecimal(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(decimal?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToDecimalOrNull(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(bool)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToBool(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(bool?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyConvert.ToBoolOrNull(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(Guid)) customerOrderSegmentPropertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(Guid?)) customerOrderSegmentPropertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
-                            else if (customerOrderSegmentPropertyInfo.PropertyType == typeof(string[])) customerOrderSegmentPropertyInfo.SetValue(this, (value as System.Collections.IEnumerable).Cast<string>().ToArray(), null);
-                            else customerOrderSegmentPropertyInfo.SetValue(this, value, null);
+                            else if (propertyInfo.PropertyType == typeof(int)) propertyInfo.SetValue(this, EasyConvert.ToInt32(value), null);
+                            else if (propertyInfo.PropertyType == typeof(int?)) propertyInfo.SetValue(this, EasyConvert.ToInt32OrNull(value), null);
+                            else if (propertyInfo.PropertyType == typeof(decimal)) propertyInfo.SetValue(this, EasyConvert.ToDecimal(value), null);
+                            else if (propertyInfo.PropertyType == typeof(decimal?)) propertyInfo.SetValue(this, EasyConvert.ToDecimalOrNull(value), null);
+                            else if (propertyInfo.PropertyType == typeof(bool)) propertyInfo.SetValue(this, EasyConvert.ToBool(value), null);
+                            else if (propertyInfo.PropertyType == typeof(bool?)) propertyInfo.SetValue(this, EasyConvert.ToBoolOrNull(value), null);
+                            else if (propertyInfo.PropertyType == typeof(Guid)) propertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
+                            else if (propertyInfo.PropertyType == typeof(Guid?)) propertyInfo.SetValue(this, EasyCrossHelper.VerifyGuid(value), null);
+                            else if (propertyInfo.PropertyType == typeof(string[])) propertyInfo.SetValue(this, (value as System.Collections.IEnumerable).Cast<string>().ToArray(), null);
+                            else propertyInfo.SetValue(this, value, null);
 
                             return;
                         }
@@ -86,10 +83,6 @@ namespace BraraNo.Shared.BL
                     catch (Exception ex)
                     {
                         throw ex;
-                    }
-                    finally
-                    {
-                        num = i;
                     }
                 }
                 throw new IndexOutOfRangeException(string.Format("Index out of range: Property not found: {0}", ObjectAttribute));

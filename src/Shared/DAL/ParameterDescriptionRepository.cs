@@ -65,8 +65,6 @@ namespace BraraNo.Shared.DAL
         public static void Delete(ParameterDescription item)
         {
             MarcelloDatabase.Instance.DeleteItem<ParameterDescription>(item);
-
-            MarcelloDatabase.Instance.DeleteItem<ParameterDescription>(item);
         }
 
         /// <summary>

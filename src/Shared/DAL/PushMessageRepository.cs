@@ -33,8 +33,7 @@ namespace BraraNo.Shared.DAL
             var allEntriesTemp = allEntries == null ? new List<PushMessage>() : allEntries;
 			if (allEntriesTemp != null)
 			{
-				var allEntriesQuery = allEntriesTemp.OrderByDescending(x => x.ServerDateReceived);
-				allEntriesTemp = allEntriesQuery;
+				allEntriesTemp = allEntriesTemp.OrderByDescending(x => x.ServerDateReceived);
 			}
 			else
 			{

@@ -21,14 +21,12 @@ namespace BraraNo.Shared.DAL
 
         public async Task<SmartHomeConfiguration> Get(object id)
         {
-            var local = await MarcelloDatabase.Instance.GetItemAsync<SmartHomeConfiguration>(id);
-            return local;
+            return await MarcelloDatabase.Instance.GetItemAsync<SmartHomeConfiguration>(id);
         }
 
         public async Task<IEnumerable<SmartHomeConfiguration>> GetAll()
         {
-            var local = await MarcelloDatabase.Instance.GetItemsAsync<SmartHomeConfiguration>();
-            return local;
+            return await MarcelloDatabase.Instance.GetItemsAsync<SmartHomeConfiguration>();
         }
 
         public async Task Save(SmartHomeConfiguration item)

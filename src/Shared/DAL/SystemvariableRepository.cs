@@ -146,17 +146,17 @@ namespace BraraNo.Shared.DAL
                 // written between START<name>START and END<name>END markers so it can be cut out
                 // of the combined response. For a variable named X, the output holds STARTXSTART,
                 // then the state, then ENDXEND.
-                string logicLayer = "";
+                string script = "";
                 for (int i = 0; i < systemvariables.Count; i++)
                 {
                     string sysvar = systemvariables[i].Name;
-                    logicLayer += "WriteLine('START" + sysvar + "START');";
-                    logicLayer += "WriteLine(dom.GetObject('"+ sysvar +"').State());";
-                    logicLayer += "WriteLine('END" + sysvar + "END');";
+                    script += "WriteLine('START" + sysvar + "START');";
+                    script += "WriteLine(dom.GetObject('"+ sysvar +"').State());";
+                    script += "WriteLine('END" + sysvar + "END');";
                 }
 
                 ScriptProxy scriptProxy = new ScriptProxy(SettingsRepository.Get(false).Ccu, -1);                
-                var result = scriptProxy.Invoke(logicLayer, false);
+                var result = scriptProxy.Invoke(script, false);
                                 
                 for (int i = 0; i < systemvariables.Count; i++)
                 {

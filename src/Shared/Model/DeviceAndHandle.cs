@@ -24,14 +24,14 @@ namespace BraraNo.Shared.Model
         public bool IsCamConfigured { get; set; }
 
         /// <summary>
-        /// Matches devices by Ip against deviceName, and only those with LoginSuccess set. On no
+        /// Matches devices by Ip against deviceIp, and only those with LoginSuccess set. On no
         /// match it returns 0 and a new empty DeviceAndHandle, so the out value is never null.
         /// </summary>
-        public static int TryGetGoodHandleForDevice(List<DeviceAndHandle> devices, string deviceName,
+        public static int TryGetGoodHandleForDevice(List<DeviceAndHandle> devices, string deviceIp,
                 out DeviceAndHandle device)
         {
             device = new DeviceAndHandle();
-            var d = devices.Find(x => x.Device?.Ip == deviceName && EasyConvert.ToBool(x.Device?.LoginSuccess));
+            var d = devices.Find(x => x.Device?.Ip == deviceIp && EasyConvert.ToBool(x.Device?.LoginSuccess));
             if (d != null)
             {
                 device = d;

@@ -1,4 +1,4 @@
-// Stand-in for the Android platform: the Java.* binding namespaces (Java.Lang, Java.IO, Java.Util, Java.Nio.FileNio).
+// Stand-in for the Android platform: the Java.* binding namespaces (Java.Lang, Java.IO).
 using System;
 using Android.Runtime;
 
@@ -31,15 +31,4 @@ namespace Java.IO
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public override string ToString() => Path;
     }
-}
-
-// The app's files import these namespaces but call nothing in them.
-namespace Java.Util
-{
-    public sealed class Locale : Java.Lang.Object { }
-}
-
-namespace Java.Nio.FileNio
-{
-    public static class Files { }
 }

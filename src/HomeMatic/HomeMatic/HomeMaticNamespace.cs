@@ -1,9 +1,0 @@
-namespace HomeMatic.HomeMatic
-{
-    /// <summary>
-    /// CCU.cs imports this namespace; nothing from it is used.
-    /// </summary>
-    internal static class HomeMaticNamespace
-    {
-    }
-}
