@@ -10,7 +10,6 @@ using BraraNo.Shared;
 using BraraNo.Shared.BL;
 using BraraNo.Shared.DAL;
 using Google.Android.Material.TextField;
-using Java.Util;
 
 namespace BraraNo.Droid
 {
@@ -40,8 +39,6 @@ namespace BraraNo.Droid
         TextInputLayout _txtName;
         #endregion
         #region Events
-
-        Android.Widget.LinearLayout linearLayout3local;
 
         protected override async void OnCreate(Bundle savedInstanceState)
 		{
@@ -112,8 +109,8 @@ namespace BraraNo.Droid
 
             _btnHelp.Click += (sender, e) =>
             {
-                var easyHelpTypeBluetooth = new Android.Content.Intent(this, typeof(EasyHelpActivity));
-                StartActivity(easyHelpTypeBluetooth);
+                var helpIntent = new Android.Content.Intent(this, typeof(EasyHelpActivity));
+                StartActivity(helpIntent);
                 OverridePendingTransition(Resource.Animation.fadeinfast, Resource.Animation.fadeoutfast);
             };
         }

@@ -180,18 +180,18 @@ namespace BraraNo.Droid
 
                 client.OnOpenPdfTriggered += (url) => {
                     var intent = new Intent(this, typeof(EasyHelpActivity));
-                    intent.PutExtra("TITLE", "EASY Hilfe");
+                    intent.PutExtra(EasyHelpActivity.TITLE, "EASY Hilfe");
                     // The PDF is opened through the Google Docs viewer inside EasyHelpActivity
                     // rather than downloaded.
-                    intent.PutExtra("URL_TO_LOAD", "https://docs.google.com/viewerng/viewer?url=" + System.Uri.EscapeDataString(url));
+                    intent.PutExtra(EasyHelpActivity.URL_TO_LOAD, "https://docs.google.com/viewerng/viewer?url=" + System.Uri.EscapeDataString(url));
                     StartActivity(intent);
                     OverridePendingTransition(BraraNo.Droid.Resource.Animation.open_next, BraraNo.Droid.Resource.Animation.open_main);
                 };
 
                 client.OnOpenHomepage += (url) => {
                     var intent = new Intent(this, typeof(EasyHelpActivity));
-                    intent.PutExtra("TITLE", "EASY");
-                    intent.PutExtra("URL_TO_LOAD", url ?? "");
+                    intent.PutExtra(EasyHelpActivity.TITLE, "EASY");
+                    intent.PutExtra(EasyHelpActivity.URL_TO_LOAD, url ?? "");
                     StartActivity(intent);
                     OverridePendingTransition(BraraNo.Droid.Resource.Animation.open_next, BraraNo.Droid.Resource.Animation.open_main);
                 };
@@ -199,7 +199,7 @@ namespace BraraNo.Droid
                 // Downloads the inventory list, which needs storage permission. The rationale is
                 // shown only when the system asks for one. Every exception, network errors
                 // included, ends silently.
-                client.OnOpenHelp += async (url) => {                    
+                client.OnOpenInventory += async (url) => {                    
                     try {
                         var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
 
@@ -214,18 +214,18 @@ namespace BraraNo.Droid
                         }
 
                         if (status == PermissionStatus.Granted) {
-                            var externalStorageState = Environment.ExternalStorageDirectory.Path;
+                            var externalStoragePath = Environment.ExternalStorageDirectory.Path;
                             // This is the file path, not a folder. The name is fixed, so each
                             // download overwrites the previous file.
-                            var saveFolder = System.IO.Path.Combine(externalStorageState, "inventory.csv");
+                            var inventoryFilePath = System.IO.Path.Combine(externalStoragePath, "inventory.csv");
 
                             using var httpClient = new HttpClient(new NativeMessageHandler());
                             var source = await httpClient.GetStringAsync(url);
-                            System.IO.File.WriteAllText(saveFolder, source, System.Text.Encoding.UTF8);
+                            System.IO.File.WriteAllText(inventoryFilePath, source, System.Text.Encoding.UTF8);
 
                             var intent = new Intent();
                             intent.SetAction(Intent.ActionView);
-                            intent.SetDataAndType(Uri.FromFile(new Java.IO.File(saveFolder)), "text/*");
+                            intent.SetDataAndType(Uri.FromFile(new Java.IO.File(inventoryFilePath)), "text/*");
                             StartActivity(intent);
                         } else if (status != PermissionStatus.Unknown) {                            
                             await UserDialogs.Instance.AlertAsync("Die Berechtigung für den Zugriff wurde nicht erlaubt, bitte versuche es erneut.", "Berechtigung");
@@ -416,7 +416,6 @@ namespace BraraNo.Droid
                 navigationHeader.Typeface = CustomClass.GetInstance().EASYFontRegular;
 
                 var versionNumber = PackageManager.GetPackageInfo(PackageName, 0).VersionName;
-                var versionCode = PackageManager.GetPackageInfo(PackageName, 0).VersionCode;
                 var appName = Resources.GetString(Resource.String.app_name);
                 navigationHeader.Text = $"{appName} v{versionNumber}";
                 
@@ -425,7 +424,7 @@ namespace BraraNo.Droid
                 int clickCounter = 0;
 
                 var cm_logo = _navigationView.GetHeaderView(0).FindViewById<ImageView>(Resource.Id.main_logo);
-                cm_logo.Click += async (a, b) => {
+                cm_logo.Click += async (sender, e) => {
                     clickCounter++;
                     if (clickCounter >= 20) {
                         var config = SettingsRepository.Get();
@@ -635,9 +634,9 @@ namespace BraraNo.Droid
 
         private void startConfigurationActivity()
         {
-            var homeFrame = new Intent(this, typeof(SmartHomeConfigurationsActivity));
-            homeFrame.PutExtra("openedForSettings", false);
-            StartActivity(homeFrame);
+            var intent = new Intent(this, typeof(SmartHomeConfigurationsActivity));
+            intent.PutExtra("openedForSettings", false);
+            StartActivity(intent);
             OverridePendingTransition(BraraNo.Droid.Resource.Animation.open_next, BraraNo.Droid.Resource.Animation.open_main);
         }
                 
@@ -651,7 +650,7 @@ namespace BraraNo.Droid
             if (!SmartHomeConfiguration.IsLocalConnectionActive) {
                 var intent = new Intent(this, typeof(CloudmaticCloudActivity));
                 intent.PutExtra("openedForSettings", true);
-                intent.PutExtra("SMARTHOME_CONFIGURATION_ID", SmartHomeConfiguration.ID.ToString());
+                intent.PutExtra(CloudmaticCloudActivity.SMARTHOME_CONFIGURATION_ID, SmartHomeConfiguration.ID.ToString());
                 StartActivity(intent);
                 OverridePendingTransition(BraraNo.Droid.Resource.Animation.open_next, BraraNo.Droid.Resource.Animation.open_main);
             }
@@ -661,8 +660,8 @@ namespace BraraNo.Droid
         {
             // With push data available the messages screen opens, otherwise the login screen.
             // ClearTop with SingleTop reuses a running instance instead of stacking a new one.
-            var targetView = EssentialSettings.PushDataAvailable ? typeof(PushMessagesActivity) : typeof(PushLoginActivity);
-            var intent = new Intent(this, targetView);
+            var targetActivity = EssentialSettings.PushDataAvailable ? typeof(PushMessagesActivity) : typeof(PushLoginActivity);
+            var intent = new Intent(this, targetActivity);
             intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
             StartActivity(intent);
             OverridePendingTransition(BraraNo.Droid.Resource.Animation.open_next, BraraNo.Droid.Resource.Animation.open_main);
@@ -783,9 +782,9 @@ namespace BraraNo.Droid
                     OkText = "Ja, löschen",
                     CancelText = "Abbrechen",
                     Title = "Verknüpfungen",
-                    OnAction = (obj) => {
+                    OnAction = (confirmed) => {
                         try {
-                            if (obj) {
+                            if (confirmed) {
                                 var shortcutManager = (ShortcutManager)GetSystemService(Context.ShortcutService);
                                 // Removes dynamic shortcuts only; shortcuts pinned to the home
                                 // screen stay, as the dialog tells the user.

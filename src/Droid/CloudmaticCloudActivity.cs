@@ -196,7 +196,7 @@ namespace BraraNo.Droid
                 }
             };
 
-            _txtCloudMaticId.EditText.TextChanged += async (a, b) =>
+            _txtCloudMaticId.EditText.TextChanged += async (sender, e) =>
             {
                 if (_settings is null)
                     _settings = await SettingsRepository.GetAsync();
@@ -211,7 +211,7 @@ namespace BraraNo.Droid
                 removeError();
             };
 
-            _txtCloudMaticUsername.EditText.TextChanged += async (a, b) =>
+            _txtCloudMaticUsername.EditText.TextChanged += async (sender, e) =>
             {
                 if (_settings is null)
                     _settings = await SettingsRepository.GetAsync();
@@ -224,7 +224,7 @@ namespace BraraNo.Droid
                 removeError();
             };
 
-            _txtCloudMaticPassword.EditText.TextChanged += async (a, b) =>
+            _txtCloudMaticPassword.EditText.TextChanged += async (sender, e) =>
             {
                 if (_settings is null)
                     _settings = await SettingsRepository.GetAsync();
@@ -358,7 +358,7 @@ namespace BraraNo.Droid
                     {
                         // A stored ID of 0 counts as "no ID", so the field is left empty instead
                         // of showing 0.
-                        if (EasyConvert.ToInt32((object)EssentialSettings.CloudMaticId) != 0)
+                        if (EasyConvert.ToInt32(EssentialSettings.CloudMaticId) != 0)
                         {
                             _txtCloudMaticId.EditText.Text = EasyConvert.ToString(EssentialSettings.CloudMaticId);
                             _switchAutoLogin.Checked = _smartHomeConfiguration.CloudMatic.IsAutoLoginActivated;

@@ -41,12 +41,10 @@ namespace BraraNo.Droid
 		{
 			if (menu == null) return;
 
-			var mList = menu;
-
            
-			for (int i = 0; i < mList.Size(); i++)
+			for (int i = 0; i < menu.Size(); i++)
 			{
-				var mi = mList.GetItem(i);
+				var mi = menu.GetItem(i);
 				if (mi == null) continue;
 				var subMenu = mi.SubMenu;
 				if (subMenu != null && subMenu.Size() > 0)

@@ -18,7 +18,7 @@ namespace BraraNo.Droid
         public delegate void OnEasyPageLoggedout();
         public delegate void OnEasyPageEnded();
         public delegate void OnOpenPdfTriggeredEvent(string url);
-        public delegate void OnOpenHelpEvent(string url);
+        public delegate void OnOpenInventoryEvent(string url);
         public delegate void OnOpenHomepageEvent(string url);
 
         string shortcutUrl = "";
@@ -38,7 +38,7 @@ namespace BraraNo.Droid
         public event OnEasyPageEnded OnEasyPageEndedEvent;
         public event OnEasyPageLoggedout OnEasyPageLoggedoutEvent;
         public event OnOpenPdfTriggeredEvent OnOpenPdfTriggered;
-        public event OnOpenHelpEvent OnOpenHelp;
+        public event OnOpenInventoryEvent OnOpenInventory;
         public event OnOpenHomepageEvent OnOpenHomepage;
 
         private readonly CloudMaticSmartHomeActivity activity;
@@ -128,7 +128,7 @@ namespace BraraNo.Droid
 
 				if(url.ToLower().Contains("call=getinventory"))
 				{
-					OnOpenHelp ?. Invoke(url);
+					OnOpenInventory ?. Invoke(url);
 					return false;
 				}
 

@@ -20,7 +20,6 @@ namespace BraraNo.Droid
 
 	    String description = "";
 	    String value = "";
-        bool password;
 
         public event OnAcceptValueEvent OnAcceptValue;
  
@@ -35,7 +34,6 @@ namespace BraraNo.Droid
         {
 	        this.description = description;
 	        this.value = value;
-            this.password = password;
             Arguments = new Bundle();
             Arguments.PutString("description", description);
             Arguments.PutString("value", value);

@@ -111,10 +111,9 @@ namespace BraraNo.Droid
                     }
                     else
                     {
-                        var activityType = typeof(PushMessagesActivity);
-                        var deviceMenuActivity = new Intent(this, activityType);
-                        deviceMenuActivity.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
-                        StartActivity(deviceMenuActivity);
+                        var intent = new Intent(this, typeof(PushMessagesActivity));
+                        intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
+                        StartActivity(intent);
                         Finish();
                     }
                     OverridePendingTransition(Resource.Animation.slide_out_left, Resource.Animation.slide_in_right);
@@ -159,8 +158,8 @@ namespace BraraNo.Droid
             var labelSwitchPushMessages = FindViewById<TextView>(Resource.Id.labelSwitchPushMessage);
             labelSwitchPushMessages.Typeface = BraraNo.Shared.CustomClass.GetInstance().EASYFontRegular;
 
-            var textView1 = FindViewById<TextView>(Resource.Id.labelActivation);
-            textView1.Typeface = BraraNo.Shared.CustomClass.GetInstance().EASYFontRegular;
+            var labelActivation = FindViewById<TextView>(Resource.Id.labelActivation);
+            labelActivation.Typeface = BraraNo.Shared.CustomClass.GetInstance().EASYFontRegular;
 
             var labelAccountError = FindViewById<TextView>(Resource.Id.labelAccountError);
             labelAccountError.Typeface = BraraNo.Shared.CustomClass.GetInstance().EASYFontRegular;
@@ -213,23 +212,23 @@ namespace BraraNo.Droid
 
             // Every keystroke writes straight into EssentialSettings, so typed values are kept
             // even if save is never pressed. It also clears the error marks.
-            _txtCloudMaticId.EditText.TextChanged += (a, b) =>
+            _txtCloudMaticId.EditText.TextChanged += (sender, e) =>
             {
                 BraraNo.Shared.DAL.EssentialSettings.CloudMaticId = BraraNo.Shared.EasyConvert.ToInt32(_txtCloudMaticId.EditText.Text);
                 removeError();
             };
-            _txtCloudMaticUsername.EditText.TextChanged += (a, b) =>
+            _txtCloudMaticUsername.EditText.TextChanged += (sender, e) =>
             {
                 BraraNo.Shared.DAL.EssentialSettings.CloudMaticUsername = BraraNo.Shared.EasyConvert.ToString(_txtCloudMaticUsername.EditText.Text);
                 removeError();
             };
-            _txtCloudMaticPassword.EditText.TextChanged += (a, b) =>
+            _txtCloudMaticPassword.EditText.TextChanged += (sender, e) =>
             {
                 BraraNo.Shared.DAL.EssentialSettings.CloudMaticPassword = BraraNo.Shared.EasyConvert.ToString(_txtCloudMaticPassword.EditText.Text);
                 removeError();
             };
 
-            _btnSave.Click += async (a, b) =>
+            _btnSave.Click += async (sender, e) =>
             {
                 await showProgressAndSaveAsync();
             };
@@ -248,7 +247,7 @@ namespace BraraNo.Droid
                 });
             };
 
-            _switchGroupPushMessagesActivated.CheckedChange += async (a, b) =>
+            _switchGroupPushMessagesActivated.CheckedChange += async (sender, e) =>
             {
                 await Task.Run(async () =>
                 {
@@ -413,14 +412,14 @@ namespace BraraNo.Droid
 
                         // One retry after 1000 ms. If the second attempt also returns false, a
                         // general error toast appears and the screen stays open.
-                        var tmp = await RegistrationHelper.RegisterPush(this);
-                        if (!tmp)
+                        var registered = await RegistrationHelper.RegisterPush(this);
+                        if (!registered)
                         {
                             await Task.Delay(1000);
-                            tmp = await RegistrationHelper.RegisterPush(this);
+                            registered = await RegistrationHelper.RegisterPush(this);
                         }
 
-                        if (tmp)
+                        if (registered)
                         {
                             PushHandlerService_OnSuccessfullyRegistered("Erfolgreich am Push-Server registriert.");
                         }
@@ -547,7 +546,7 @@ namespace BraraNo.Droid
                 // A null view does nothing, and any failure while hiding the keyboard is ignored.
                 if (pView == null) { return; }
 
-                var inputMethodManager = GetSystemService("input_method") as InputMethodManager;
+                var inputMethodManager = GetSystemService(Context.InputMethodService) as InputMethodManager;
                 inputMethodManager.HideSoftInputFromWindow(pView.WindowToken, HideSoftInputFlags.None);
             }
             catch { }
@@ -561,9 +560,9 @@ namespace BraraNo.Droid
         {
             if (e.KeyCode == Keycode.Back)
             {
-                var loginActivity = new Intent(this, typeof(CloudMaticSmartHomeActivity));
-                loginActivity.PutExtra(PUSH_LOGIN_COMPLETED, false);
-                SetResult(Result.Ok, loginActivity);
+                var resultIntent = new Intent(this, typeof(CloudMaticSmartHomeActivity));
+                resultIntent.PutExtra(PUSH_LOGIN_COMPLETED, false);
+                SetResult(Result.Ok, resultIntent);
             }
 
             return base.OnKeyDown(keyCode, e);
@@ -576,9 +575,9 @@ namespace BraraNo.Droid
                 // Home reports the same result as Back but finishes explicitly and uses the
                 // closing animation.
                 case Android.Resource.Id.Home:
-                    var loginActivity = new Intent(this, typeof(CloudMaticSmartHomeActivity));
-                    loginActivity.PutExtra(PUSH_LOGIN_COMPLETED, false);
-                    SetResult(Result.Ok, loginActivity);
+                    var resultIntent = new Intent(this, typeof(CloudMaticSmartHomeActivity));
+                    resultIntent.PutExtra(PUSH_LOGIN_COMPLETED, false);
+                    SetResult(Result.Ok, resultIntent);
                     Finish();
                     OverridePendingTransition(Resource.Animation.slide_out_left, Resource.Animation.slide_in_right);
                     return true;

@@ -58,8 +58,8 @@ namespace BraraNo.Droid
 
                     // Every notification of this app is removed from the tray, because the same
                     // messages are about to be listed here.
-                    var mcontext = NotificationManagerCompat.From(this);
-                    mcontext.CancelAll();
+                    var notificationManager = NotificationManagerCompat.From(this);
+                    notificationManager.CancelAll();
 
                     // Missed messages must be stored before the list is rebuilt, because the list
                     // reads only the local repository.
@@ -109,9 +109,9 @@ namespace BraraNo.Droid
                     return true;
 
                 case Resource.Id.action_settings:
-                    var loginActivity = new Intent(this, typeof(PushLoginActivity));
-                    loginActivity.PutExtra("EDIT_MODE", true);
-                    StartActivity(loginActivity);
+                    var intent = new Intent(this, typeof(PushLoginActivity));
+                    intent.PutExtra(PushLoginActivity.EDIT_MODE, true);
+                    StartActivity(intent);
                     OverridePendingTransition(Resource.Animation.slide_in_left2, Resource.Animation.slide_out_right2);
                     return true;
             }
@@ -225,9 +225,7 @@ namespace BraraNo.Droid
             // marker as the sole item.
             if (_pushMessages[0].Message == NO_PUSH_MESSAGES)
             {
-                var nopushview = convertView ?? Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.LayoutInflater.Inflate(Resource.Layout.ListviewItem_NoPushMessagesAvailable, parent, false);
-
-                return nopushview;
+                return convertView ?? Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.LayoutInflater.Inflate(Resource.Layout.ListviewItem_NoPushMessagesAvailable, parent, false);
             }
 
             var view = convertView ?? Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.LayoutInflater.Inflate(Resource.Layout.ListviewItem_PushMessages, parent, false);

@@ -130,18 +130,18 @@ namespace BraraNo.Droid
 
         private void AddConfiguration()
         {
-            var activity = new Intent (this, typeof(ChooseCloudMaticType));
-            StartActivity(activity);
+            var intent = new Intent (this, typeof(ChooseCloudMaticType));
+            StartActivity(intent);
 
             OverridePendingTransition(Resource.Animation.enter_from_right, Resource.Animation.leave_to_left);
         }
 
         private void EditConfiguration(Guid smartHomeConfigurationId)
         {
-			var activity = new Intent(this, typeof(ChooseCloudMaticType));
-            activity.PutExtra("SMARTHOME_CONFIGURATION_ID", smartHomeConfigurationId.ToString());
+			var intent = new Intent(this, typeof(ChooseCloudMaticType));
+            intent.PutExtra(ChooseCloudMaticType.SMARTHOME_CONFIGURATION_ID, smartHomeConfigurationId.ToString());
             
-			StartActivity(activity);
+			StartActivity(intent);
 
 			OverridePendingTransition(Resource.Animation.enter_from_right, Resource.Animation.leave_to_left);
         }

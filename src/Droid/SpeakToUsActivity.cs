@@ -93,14 +93,14 @@ namespace BraraNo.Droid
             //set a font to the titles and texts in the layout
 
             //assets
-            Typeface oswaldBoldTask = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "Oswald-Bold.ttf");
+            Typeface oswaldBold = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "Oswald-Bold.ttf");
             // Fonts are loaded from Assets on each OnCreate, so these file names must match the
             // asset files. The heading uses bold, the other texts regular.
-            Typeface oswaldRegularTask = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "Oswald-Regular.ttf");
+            Typeface oswaldRegular = Typeface.CreateFromAsset(Android.App.Application.Context.Assets, "Oswald-Regular.ttf");
 
 
             //set
-            TextView txtWEATHER = FindViewById<TextView>(Resource.Id.lblInfoHead);
+            TextView lblInfoHead = FindViewById<TextView>(Resource.Id.lblInfoHead);
 
 
             TextView txtDescInfo1 = FindViewById<TextView>(Resource.Id.lblInfo1);
@@ -111,14 +111,14 @@ namespace BraraNo.Droid
             TextView txtLblCopyright = FindViewById<TextView>(Resource.Id.lblCopyright);
 
             //typefaces
-            txtWEATHER.Typeface = oswaldBoldTask;
+            lblInfoHead.Typeface = oswaldBold;
 
-            txtDescInfo1.Typeface = oswaldRegularTask;
-            txtDescInfo2.Typeface = oswaldRegularTask;
-            txtDescInfo3.Typeface = oswaldRegularTask;
-            txtDescInfo4.Typeface = oswaldRegularTask;
+            txtDescInfo1.Typeface = oswaldRegular;
+            txtDescInfo2.Typeface = oswaldRegular;
+            txtDescInfo3.Typeface = oswaldRegular;
+            txtDescInfo4.Typeface = oswaldRegular;
 
-            txtLblCopyright.Typeface = oswaldRegularTask;
+            txtLblCopyright.Typeface = oswaldRegular;
         }
     
     }

@@ -83,7 +83,7 @@ namespace BraraNo.Droid
 
         void LoadActivity()
         {
-            Intent _mainActivity;
+            Intent mainIntent;
 
             var settings = SettingsRepository.Get();
             
@@ -93,7 +93,7 @@ namespace BraraNo.Droid
 			{
 				case 1:
 
-					_mainActivity = new Intent(this, typeof(CloudMaticSmartHomeActivity));
+					mainIntent = new Intent(this, typeof(CloudMaticSmartHomeActivity));
 
 					// Wenn keine Konfiguration geladen ist, dann auswählen!!
 					if (settings.ActiveSmartHomeConfigurationId == System.Guid.Empty)
@@ -107,10 +107,10 @@ namespace BraraNo.Droid
 					else
 					{
 						// Url from Shortcut
-						_mainActivity.PutExtra("shortcutUrl", urlFromShortcut);
+						mainIntent.PutExtra("shortcutUrl", urlFromShortcut);
 					}
 
-					_mainActivity.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
+					mainIntent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
 
 					// Ends the splash screen and the rest of its task, so the smart-home screen
 					// becomes the root.
@@ -118,7 +118,7 @@ namespace BraraNo.Droid
 
 					RunOnUiThread(() =>
 					{
-						StartActivity(_mainActivity);
+						StartActivity(mainIntent);
 						OverridePendingTransition(Resource.Animation.fadeinfast, Resource.Animation.fadeoutfast);
 					});
 					break;
