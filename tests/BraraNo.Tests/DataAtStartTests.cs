@@ -15,7 +15,7 @@ using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
-    /// <summary>The data the splash screen prepares before it routes, and the repositories (issue 11).</summary>
+    /// <summary>The data the splash screen prepares before it routes, and the repositories.</summary>
     public class DataAtStartTests : IDisposable
     {
         readonly string _dir = TempDir("DataAtStart");

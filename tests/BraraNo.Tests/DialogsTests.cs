@@ -11,7 +11,7 @@ using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
-    /// <summary>The application class, the contact page and the app's dialogs (issue 10), through the host.</summary>
+    /// <summary>The application class, the contact page and the app's dialogs, through the host.</summary>
     public class DialogsTests : IDisposable
     {
         readonly string _dir = TempDir("Dialogs");

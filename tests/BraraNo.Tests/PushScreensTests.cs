@@ -12,7 +12,7 @@ using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
-    /// <summary>The push screens (issue 5), driven through the host as a user does, against the cloud stand-in.</summary>
+    /// <summary>The push screens, driven through the host as a user does, against the cloud stand-in.</summary>
     public class PushScreensTests : IDisposable
     {
         readonly string _dir = TempDir("PushScreens");

@@ -12,7 +12,7 @@ using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
-    /// <summary>The smart-home setup screens (issue 3), driven through the host as a user does.</summary>
+    /// <summary>The smart-home setup screens, driven through the host as a user does.</summary>
     public class SetupScreensTests : IDisposable
     {
         const string ListId = "settings_smarthomeconfigurations_lstSmartHomeConfigurations";

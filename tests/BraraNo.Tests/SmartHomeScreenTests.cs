@@ -20,7 +20,7 @@ using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
-    /// <summary>The smart-home screen (issue 4), driven through the host as a user does.</summary>
+    /// <summary>The smart-home screen, driven through the host as a user does.</summary>
     public class SmartHomeScreenTests : IDisposable
     {
         const string CloudUrl = "https://1001.cloud-service.example/cmsh/v2/index.html";

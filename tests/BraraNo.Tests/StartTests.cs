@@ -8,7 +8,7 @@ using static BraraNo.Tests.TestSupport;
 
 namespace BraraNo.Tests
 {
-    /// <summary>The start through SplashActivity in the host (issue 2).</summary>
+    /// <summary>The start through SplashActivity in the host.</summary>
     public class StartTests : IDisposable
     {
         readonly string _dir = TempDir("Start");
